@@ -1,0 +1,86 @@
+using GTransCLR;
+
+using Prop = GTransGUI.Properties;
+
+namespace GTransGUI.ViewModel
+{
+  /// <summary>
+  /// View model for a web mercator step, whose only editable parameter is the earth radius.
+  /// </summary>
+  public class WebMercatorViewModel : CoordinateOperatorViewModel
+  {
+    private WebMercator _webMercator;
+
+    public WebMercatorViewModel(GTransViewModelService viewModelService, WebMercator webMercator) : base(viewModelService, webMercator)
+    {
+      // Reads the typed model once; the value itself is discarded.
+      var _ = WebMercator;
+      Initialize();
+    }
+
+    public WebMercator WebMercator
+    {
+      get
+      {
+        return GTransObject as WebMercator;
+      }
+      set
+      {
+        // The setter assigns the property itself rather than a field, so it is recursive.
+        if (WebMercator != value)
+        {
+          if (WebMercator != null)
+            WebMercator.PropertyChanged -= DomainModelPropertyChanged;
+          WebMercator = value;
+          OnPropertyChanged(nameof(WebMercator));
+          if (WebMercator != null)
+            WebMercator.PropertyChanged += DomainModelPropertyChanged;
+        }
+      }
+    }
+
+
+    public override string ClassName { get { return "WebMercator"; } }
+
+    public double EarthRadius
+    {
+      get
+      {
+        return WebMercator.EarthRadius;
+      }
+
+      set
+      {
+        WebMercator.EarthRadius = value;
+        OnPropertyChanged(nameof(EarthRadius));
+      }
+    }
+
+    private void Initialize()
+    {
+
+    }
+
+    public override string DisplayName
+    {
+      get { return Prop.ResourceKeys.WebMercator; }
+    }
+
+    public override string this[string columnName]
+    {
+      get
+      {
+        System.Text.StringBuilder name = new System.Text.StringBuilder();
+        if (string.IsNullOrEmpty(columnName) || (columnName == nameof(EarthRadius)))
+        {
+          // Zero or negative radius is rejected; an empty column name checks every field.
+          if (EarthRadius <= 0)
+            name.Append(Properties.Resource.CreateEnterPositiveValue + "\n");
+        }
+        if (name.Length > 0)
+          return name.Remove(name.Length - 1, 1).ToString();
+        return null;
+      }
+    }
+  }
+}

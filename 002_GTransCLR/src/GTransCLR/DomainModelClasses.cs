@@ -1,0 +1,834 @@
+using System;
+using System.ComponentModel;
+using CoreGTrans;
+using GTransLua;
+using ManagedGTrans;
+using zalsatra;
+
+namespace GTransCLR
+{
+	public partial class CoordinateContainer : GTransObject
+	{
+		/// <summary>
+		/// Replaces X, Y and Z with fresh one-element arrays, so the container then holds exactly
+		/// one coordinate. Arrays previously handed out by the X, Y or Z getters are not changed.
+		/// No change notification is raised.
+		/// </summary>
+		public void SetCoordinate(Vector3<double> c)
+		{
+			double[] zs = new double[1];
+			double num = c.X;
+			zs[0] = num;
+			_x = zs;
+			double[] ys = new double[1];
+			double num2 = c.Y;
+			ys[0] = num2;
+			_y = ys;
+			double[] zs2 = new double[1];
+			double num3 = c.Z;
+			zs2[0] = num3;
+			_z = zs2;
+		}
+
+		public void SetCoordinate(double x, double y, double z)
+		{
+			double[] zs = new double[1];
+			zs[0] = x;
+			_x = zs;
+			double[] ys = new double[1];
+			ys[0] = y;
+			_y = ys;
+			double[] zs2 = new double[1];
+			zs2[0] = z;
+			_z = zs2;
+		}
+
+		/// <summary>
+		/// Sets a single 2D coordinate and clears Z to null, so HasCoordinatesZ becomes false and
+		/// GetCoordinate3D will fail afterwards.
+		/// </summary>
+		public void SetCoordinate(Vector2<double> c)
+		{
+			double[] ys = new double[1];
+			double num = c.X;
+			ys[0] = num;
+			_x = ys;
+			double[] zs = new double[1];
+			double num2 = c.Y;
+			zs[0] = num2;
+			_y = zs;
+			_z = null;
+		}
+
+		/// <summary>
+		/// Same as the Vector2 overload. Z is set to null, not to zero.
+		/// </summary>
+		public void SetCoordinate(double x, double y)
+		{
+			double[] ys = new double[1];
+			ys[0] = x;
+			_x = ys;
+			double[] zs = new double[1];
+			zs[0] = y;
+			_y = zs;
+			_z = null;
+		}
+
+		/// <summary>
+		/// Replaces only the coordinate string and Z. X and Y keep their old arrays, so
+		/// NrCoordinates still reports their length if they are set.
+		/// </summary>
+		public void SetCoordinate(string coordString, double z)
+		{
+			string[] strings = new string[1];
+			strings[0] = coordString;
+			_coordString = strings;
+			double[] zs = new double[1];
+			zs[0] = z;
+			_z = zs;
+		}
+
+		/// <summary>
+		/// Only the string array is replaced. Z, X and Y are left as they were.
+		/// </summary>
+		public void SetCoordinate(string coordString)
+		{
+			string[] strings = new string[1];
+			strings[0] = coordString;
+			_coordString = strings;
+		}
+
+		/// <summary>
+		/// Stores the caller's arrays by reference without checking their lengths. Later edits to
+		/// those arrays show through the container.
+		/// </summary>
+		public void SetCoordinates(string[] coordString, double[] z, double[] tIn, double[] tOut)
+		{
+			_coordString = coordString;
+			_z = z;
+			_tIn = tIn;
+			_tOut = tOut;
+		}
+
+		/// <summary>
+		/// Arrays are stored as given, with no length check. X, Y, Z, TIn and TOut are expected to
+		/// share one length, since GetCoordinate2D and GetCoordinate3D index them in parallel.
+		/// </summary>
+		public void SetCoordinates(double[] x, double[] y, double[] z, double[] tIn, double[] tOut)
+		{
+			_x = x;
+			_y = y;
+			_z = z;
+			_tIn = tIn;
+			_tOut = tOut;
+		}
+
+		/// <summary>
+		/// TIn and TOut are left untouched, so values from an earlier batch may remain.
+		/// </summary>
+		public void SetCoordinates(string[] coordString, double[] z)
+		{
+			_coordString = coordString;
+			_z = z;
+		}
+
+		public void SetCoordinates(double[] x, double[] y, double[] z)
+		{
+			_x = x;
+			_y = y;
+			_z = z;
+		}
+
+		public CoordinateSystem InCoordinateSystem
+		{
+			get { return _inCoordinateSystem; }
+			set { _inCoordinateSystem = value; }
+		}
+
+		/// <summary>
+		/// Throws if X or Y is null or the index is past the end of either array.
+		/// </summary>
+		public Vector2<double> GetCoordinate2D(int index)
+		{
+			return new Vector2<double>(_x[index], _y[index]);
+		}
+
+		/// <summary>
+		/// Also needs Z. It throws after a 2D SetCoordinate, which leaves Z null.
+		/// </summary>
+		public Vector3<double> GetCoordinate3D(int index)
+		{
+			return new Vector3<double>(_x[index], _y[index], _z[index]);
+		}
+
+		public string[] CoordString
+		{
+			get
+			{
+				return _coordString;
+			}
+			set
+			{
+				// This is a reference comparison, so assigning a different array with equal
+				// contents still raises change notifications.
+				if (_coordString != value)
+				{
+					_coordString = value;
+					OnPropertyChanged("CoordString");
+				}
+			}
+		}
+
+		public double[] X
+		{
+			get
+			{
+				return _x;
+			}
+			set
+			{
+				// The Has… flag notification is raised together with the value, because the flag
+				// depends only on whether the field is null.
+				if (_x != value)
+				{
+					_x = value;
+					OnPropertyChanged("X");
+					OnPropertyChanged("HasCoordinatesX");
+				}
+			}
+		}
+
+		public double[] Y
+		{
+			get
+			{
+				return _y;
+			}
+			set
+			{
+				if (_y != value)
+				{
+					_y = value;
+					OnPropertyChanged("Y");
+					OnPropertyChanged("HasCoordinatesY");
+				}
+			}
+		}
+
+		public double[] Z
+		{
+			get
+			{
+				return _z;
+			}
+			set
+			{
+				if (_z != value)
+				{
+					_z = value;
+					OnPropertyChanged("Z");
+					OnPropertyChanged("HasCoordinatesZ");
+				}
+			}
+		}
+
+		public double[] TIn
+		{
+			get
+			{
+				return _tIn;
+			}
+			set
+			{
+				if (_tIn != value)
+				{
+					_tIn = value;
+					OnPropertyChanged("TIn");
+					OnPropertyChanged("HasCoordinatesTIn");
+				}
+			}
+		}
+
+		public double[] TOut
+		{
+			get
+			{
+				return _tOut;
+			}
+			set
+			{
+				if (_tOut != value)
+				{
+					_tOut = value;
+					OnPropertyChanged("TOut");
+					OnPropertyChanged("HasCoordinatesTOut");
+				}
+			}
+		}
+
+		public string[] Ids
+		{
+			get
+			{
+				return _id;
+			}
+			set
+			{
+				if (_id != value)
+				{
+					_id = value;
+					OnPropertyChanged("Ids");
+				}
+			}
+		}
+
+		public string[] Flags
+		{
+			get
+			{
+				return _flag;
+			}
+			set
+			{
+				if (_flag != value)
+				{
+					_flag = value;
+					OnPropertyChanged("Flags");
+				}
+			}
+		}
+
+		public string Source
+		{
+			get
+			{
+				return _source;
+			}
+			set
+			{
+				if (_source != value)
+				{
+					_source = value;
+					OnPropertyChanged("Source");
+				}
+			}
+		}
+
+		public bool HasCoordinatesCoordString
+		{
+			get
+			{
+				return _coordString != null;
+			}
+		}
+
+		public bool HasCoordinatesX
+		{
+			get
+			{
+				return _x != null;
+			}
+		}
+
+		public bool HasCoordinatesY
+		{
+			get
+			{
+				return _y != null;
+			}
+		}
+
+		public bool HasCoordinatesZ
+		{
+			get
+			{
+				return _z != null;
+			}
+		}
+
+		public bool HasCoordinatesTIn
+		{
+			get
+			{
+				return _tIn != null;
+			}
+		}
+
+		public bool HasCoordinatesTOut
+		{
+			get
+			{
+				return _tOut != null;
+			}
+		}
+
+		public bool UsingIds
+		{
+			get
+			{
+				return _id != null;
+			}
+		}
+
+		public bool UsingFlags
+		{
+			get
+			{
+				return _flag != null;
+			}
+		}
+
+		/// <summary>
+		/// Looks at X first, then Z, and never at the strings. A container filled only from
+		/// coordinate strings without Z reports false.
+		/// </summary>
+		public bool ContainsOneCoordinate
+		{
+			get
+			{
+				double[] x = _x;
+				if (x != null) return x.Length == 1;
+				double[] zs = _z;
+				if (zs != null) return zs.Length == 1;
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// The count comes from the first non-null source in the order X, Z, strings. With nothing
+		/// set the count is 0. For example, X of length 5 with Z of length 3 gives 5.
+		/// </summary>
+		public int NrCoordinates
+		{
+			get
+			{
+				double[] x = _x;
+				if (x != null) return x.Length;
+				double[] zs = _z;
+				if (zs != null) return zs.Length;
+				string[] strings = _coordString;
+				if (strings != null) return strings.Length;
+				return 0;
+			}
+		}
+
+		public string[] PreviousCoordinateSystemNames
+		{
+			get
+			{
+				return _previousCoordinateSystemNames;
+			}
+			set
+			{
+				if (_previousCoordinateSystemNames != value)
+				{
+					_previousCoordinateSystemNames = value;
+					OnPropertyChanged("PreviousCoordinateSystemNames");
+				}
+			}
+		}
+
+		/// <summary>
+		/// Copies each per-coordinate array shallowly through Array.Clone. Null arrays stay null in
+		/// the copy because the setters are skipped.
+		/// </summary>
+		public CoordinateContainer DeepClone()
+		{
+			CoordinateContainer coordinateContainer = new CoordinateContainer(_source);
+			coordinateContainer.Name = Name;
+			coordinateContainer.Description = Description;
+			int? epsg = Epsg;
+			coordinateContainer.Epsg = epsg;
+			string[] array = _coordString;
+			if (array != null)
+			{
+				string[] array2 = array;
+				coordinateContainer.CoordString = (string[])array2.Clone();
+			}
+			double[] array3 = _x;
+			if (array3 != null)
+			{
+				double[] array4 = array3;
+				coordinateContainer.X = (double[])array4.Clone();
+			}
+			double[] array5 = _y;
+			if (array5 != null)
+			{
+				double[] array6 = array5;
+				coordinateContainer.Y = (double[])array6.Clone();
+			}
+			double[] array7 = _z;
+			if (array7 != null)
+			{
+				double[] array8 = array7;
+				coordinateContainer.Z = (double[])array8.Clone();
+			}
+			double[] array9 = _tIn;
+			if (array9 != null)
+			{
+				double[] array10 = array9;
+				coordinateContainer.TIn = (double[])array10.Clone();
+			}
+			double[] array11 = _tOut;
+			if (array11 != null)
+			{
+				double[] array12 = array11;
+				coordinateContainer.TOut = (double[])array12.Clone();
+			}
+			string[] array13 = _id;
+			if (array13 != null)
+			{
+				string[] array14 = array13;
+				coordinateContainer.Ids = (string[])array14.Clone();
+			}
+			string[] array15 = _flag;
+			if (array15 != null)
+			{
+				string[] array16 = array15;
+				coordinateContainer.Flags = (string[])array16.Clone();
+			}
+			// Unlike the arrays, the coordinate system and the previous-names array are cloned
+			// without a null check. Both must be set before DeepClone is called, or it throws
+			// NullReferenceException.
+			CoordinateSystem coordinateSystem = (CoordinateSystem)_inCoordinateSystem.Clone();
+			coordinateContainer._inCoordinateSystem = coordinateSystem;
+			string[] array17 = _previousCoordinateSystemNames;
+			coordinateContainer.PreviousCoordinateSystemNames = (string[])array17.Clone();
+			// Keeps this wrapper alive until all fields have been read.
+			GC.KeepAlive(this);
+			return coordinateContainer;
+		}
+
+		private CoordinateSystem _inCoordinateSystem;
+
+		private string[] _coordString;
+
+		private double[] _x;
+
+		private double[] _y;
+
+		private double[] _z;
+
+		private double[] _tIn;
+
+		private double[] _tOut;
+
+		private string[] _id;
+
+		private string[] _flag;
+
+		private Uuid _uuid;
+
+		private string _source;
+
+		private string[] _previousCoordinateSystemNames;
+
+		private NativeCoordinateContainer _coordinateContainer;
+	}
+
+	/// <summary>
+	/// An error code with its description. Indices optionally lists the coordinate positions it
+	/// applies to.
+	/// </summary>
+	public class GTransError
+	{
+		public GTransError(string error, string description)
+		{
+			_error = error;
+			_description = description;
+		}
+
+		public string Error { get { return _error; } }
+
+		public string Description { get { return _description; } }
+
+		public int[] Indices
+		{
+			get
+			{
+				return _indices;
+			}
+			set
+			{
+				if (_indices != value)
+				{
+					_indices = value;
+				}
+			}
+		}
+
+		private string _error;
+
+		private string _description;
+
+		private int[] _indices;
+	}
+
+	/// <summary>
+	/// A warning code with its description. Indices optionally lists the coordinate positions it
+	/// applies to.
+	/// </summary>
+	public class GTransWarning
+	{
+		public GTransWarning(string warning, string description)
+		{
+			_warning = warning;
+			_description = description;
+		}
+
+		public string Warning { get { return _warning; } }
+
+		public string Description { get { return _description; } }
+
+		public int[] Indices
+		{
+			get
+			{
+				return _indices;
+			}
+			set
+			{
+				if (_indices != value)
+				{
+					_indices = value;
+				}
+			}
+		}
+
+		private String _warning;
+
+		private string _description;
+
+		private int[] _indices;
+	}
+	
+	/// <summary>
+	/// Wraps a native conversion-information object. The error is held on the managed side, while
+	/// warnings and the checksum flag are read from the native object.
+	/// </summary>
+	public class ConversionInformation : INotifyPropertyChanged
+	{
+		public virtual event PropertyChangedEventHandler PropertyChanged;
+
+		protected virtual void RaisePropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+			if (propertyChanged != null)
+			{
+				propertyChanged(sender, e);
+			}
+		}
+
+		public ConversionInformation(NativeConversionInformation conversionInformation)
+		{
+			_conversionInformation = conversionInformation;
+		}
+
+		/// <summary>
+		/// Clears only the managed error and raises no PropertyChanged. Native warnings are kept.
+		/// </summary>
+		public void Clear()
+		{
+			_error = null;
+		}
+
+		public bool HasError
+		{
+			get
+			{
+				return _error != null;
+			}
+		}
+
+		public unsafe bool HasWarnings
+		{
+			get
+			{
+				bool result = Module1.ckn(NativeConversionInformation.op_MemberSelection(_conversionInformation));
+				// Keeps the wrapper, and with it the native handle, alive until the native call
+				// has returned.
+				GC.KeepAlive(this);
+				return result;
+			}
+		}
+
+		public unsafe bool HasOperatorWarnings
+		{
+			get
+			{
+				bool result = Module1.ckp(NativeConversionInformation.op_MemberSelection(_conversionInformation));
+				GC.KeepAlive(this);
+				return result;
+			}
+		}
+
+		public GTransError Error
+		{
+			get
+			{
+				return _error;
+			}
+			set
+			{
+				if (_error != value)
+				{
+					_error = value;
+					string info = "Error";
+					RaisePropertyChanged(this, new PropertyChangedEventArgs(info));
+				}
+			}
+		}
+
+		public unsafe bool IgnoreChecksums
+		{
+			get
+			{
+				bool result = Module1.ckr(NativeConversionInformation.op_MemberSelection(_conversionInformation));
+				GC.KeepAlive(this);
+				return result;
+			}
+			set
+			{
+				// The current native value is read first, so writing an unchanged value neither
+				// calls native code nor notifies.
+				if (IgnoreChecksums != value)
+				{
+					Module1.cks(NativeConversionInformation.op_MemberSelection(_conversionInformation), value);
+					string info = "IgnoreChecksums";
+					RaisePropertyChanged(this, new PropertyChangedEventArgs(info));
+				}
+			}
+		}
+
+		/// <summary>
+		/// Returns a raw native pointer that is valid only while this wrapper is alive. Callers
+		/// must keep a reference to it.
+		/// </summary>
+		public unsafe CoreGTrans.ConversionInformation* coreGTransConversionInformation()
+		{
+			CoreGTrans.ConversionInformation* result = _conversionInformation.@get();
+			GC.KeepAlive(this);
+			return result;
+		}
+
+		public void OnPropertyChanged(string info)
+		{
+			RaisePropertyChanged(this, new PropertyChangedEventArgs(info));
+		}
+
+		public static ConversionInformation MakeConversionInformation()
+		{
+			return GTransHelperLuaCLR.MakeNewConversionInformation();
+		}
+
+		private NativeConversionInformation _conversionInformation;
+
+		private GTransError _error;
+	}
+
+    public class LuaPluginCoordinates
+    {
+        public String FileType { get { return _fileType; } set { _fileType = value; } }
+
+        public String Extension { get { return _extension; } set { _extension = value; } }
+
+        public String Options { get { return _options; } set { _options = value; } }
+
+        public String PluginFile { get { return _pluginFile; } set { _pluginFile = value; } }
+
+        private String _fileType;
+
+        private String _extension;
+
+        private String _options;
+
+        private String _pluginFile;
+
+    }
+
+    public class LuaPluginImportUserInfo
+    {
+        public string Filename { get { return _filename; } set { _filename = value; } }
+
+        public string FilenameAnsi { get { return _filenameAnsi; } set { _filenameAnsi = value; } }
+
+        public CoordinateSystem CoordinateSystem { get { return _coordinateSystem;} set {_coordinateSystem = value; } }
+
+        public int NrComponents { get { return _nrComponents; } set { _nrComponents = value; } }
+
+        public string Options { get { return _options; } set { _options = value; } }
+
+        public string CultureInfo { get { return _cultureInfo; } set { _cultureInfo = value; } }
+
+        public Int32 WindowsHwnd { get { return _windowsHwnd; } set { _windowsHwnd = value; } }
+
+        public Boolean UseIds { get { return _useIds; } set { _useIds = value; } }
+
+        public Boolean UseFlags { get { return _useFlags; } set { _useFlags = value; } }
+
+        public Boolean InteractiveMode { get { return _interactiveMode; } set { _interactiveMode = value; } }
+
+        private string _filename;
+
+        private string _filenameAnsi;
+
+        private CoordinateSystem _coordinateSystem;
+
+        private int _nrComponents;
+
+        private string _options;
+
+        private string _cultureInfo;
+
+        private Int32 _windowsHwnd;
+
+        private Boolean _useIds;
+
+        private Boolean _useFlags;
+
+        private Boolean _interactiveMode;
+    }
+
+    public class LuaPluginExportUserInfo
+    {
+        public string Filename { get { return _filename; } set { _filename = value; } }
+
+        public string FilenameAnsi { get { return _filenameAnsi; } set { _filenameAnsi = value; } }
+
+        public string Header { get { return _header; } set { _header = value; } }
+
+        public CoordinateContainer Container { get { return _container; } set { _container = value; } }
+
+        public string Options { get { return _options; } set { _options = value; } }
+
+        public string CultureInfo { get { return _cultureInfo; } set { _cultureInfo = value; } }
+
+        public Int32 WindowsHwnd { get { return _windowsHwnd; } set { _windowsHwnd = value; } }
+
+        public Boolean UseIds { get { return _useIds; } set { _useIds = value; } }
+
+        public Boolean UseFlags { get { return _useFlags; } set { _useFlags = value; } }
+
+        public Boolean InteractiveMode { get { return _interactiveMode; } set { _interactiveMode = value; } }
+
+        private string _filename;
+
+        private string _filenameAnsi;
+
+        private string _header;
+
+        private CoordinateContainer _container;
+
+        private string _options;
+
+        private string _cultureInfo;
+
+        private Int32 _windowsHwnd;
+
+        private Boolean _useIds;
+
+        private Boolean _useFlags;
+
+        private Boolean _interactiveMode;
+    }
+}

@@ -1,0 +1,19 @@
+using ManagedGTrans;
+using CoreGTrans;
+using GTransCLR.DomainModelMarshaling;
+using GTransLua;
+using zalsatra;
+
+namespace GTransCLR.DomainModelMarshaling
+{
+	/// <summary>
+	/// Conversion helpers between managed and native domain objects.
+	/// </summary>
+	public class ConvertToManaged
+	{
+	}
+
+	public class ConvertFromManaged
+	{
+	}
+}

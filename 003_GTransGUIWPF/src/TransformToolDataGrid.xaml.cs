@@ -1,0 +1,32 @@
+using GTransGUI.ViewModel;
+using GTransGUI.WPF.CommonControls;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace GTransGUI.WPF
+{
+    /// <summary>
+    /// Interaction logic for TransformToolDataGrid.xaml
+    /// </summary>
+    public partial class TransformToolDataGrid : UserControl
+    {
+        public TransformToolDataGrid()
+        {
+            this.InitializeComponent();
+        }
+
+        private void DataGrid_OnSorting(object sender, DataGridSortingEventArgs e)
+        {
+        }
+
+        private void DataGrid_OnBeginningEdit(object sender, DataGridBeginningEditEventArgs e)
+        {
+            // Every edit is cancelled, so this grid stays read-only whatever its columns allow.
+            e.Cancel = true;
+        }
+
+        private void foo_SelectedCellsChanged(object sender, SelectedCellsChangedEventArgs e)
+        {
+        }
+    }
+}
