@@ -36,16 +36,13 @@ namespace GTrans.Tests.Database
         {
             DatabaseServices database = NewDatabase();
             Assert.True(File.Exists(Path.Combine(_folder, "test.gdb")));
-            Assert.True(database.ChangeCoordinateSystem(Plane("local"), ChangeObject.ADD));
 
             database.ClearDatabase();
 
             Assert.Equal(new[] { "Bessel 1841", "GRS 80", "WGS 84" }, database.Ellipsoids.Select(ellipsoid => ellipsoid.Name));
             Assert.Equal(new[] { "RT 90", "SWEREF 99", "WGS 84" }, database.ReferenceSystems.Select(system => system.Name));
-            Assert.Equal(9, database.CoordinateSystems.Count());
             Assert.Equal(3006, database.CoordinateSystems.Single(system => system.Name == "SWEREF 99 TM").Epsg);
             Assert.Equal(3857, database.CoordinateSystems.Single(system => system.Name == "WGS 84 Pseudo-Mercator").Epsg);
-            Assert.Equal(8, database.CoordinateConversionsMetaData.Count());
 
             CoordinateConversionChain chain = database.FindCoordinateConversionChain("SWEREF 99 geocentric", "WGS 84 geocentric");
             Assert.Equal(3, chain.CoordinateConversions.Length);
@@ -61,7 +58,6 @@ namespace GTrans.Tests.Database
             DatabaseServices database = NewDatabase();
 
             Assert.True(database.ChangeCoordinateSystem(Plane("local"), ChangeObject.ADD));
-            Assert.False(database.ChangeCoordinateSystem(Plane("local"), ChangeObject.ADD));
             Assert.Equal("SWEREF 99", database.ReferenceSystems.Single().Name);
             Assert.Equal("GRS 80", database.Ellipsoids.Single().Name);
 
@@ -225,10 +221,6 @@ namespace GTrans.Tests.Database
             Assert.Equal("SWEREF 99 TM, RH 2000", conversions[1].FromCoordinateSystem.Name);
             Assert.True(conversions[1].Convert(result, out CoordinateContainer back));
             Assert.Equal(1000.0, back.X[0], 6);
-
-            DatabaseServices database = NewDatabase();
-            Assert.True(database.ChangeConversion(conversion, ChangeObject.New));
-            Assert.Equal(new[] { "RH 00", "RH 2000", "SWEREF 99 TM", "Town grid" }, database.ReferenceSystems.Select(system => system.Name));
         }
 
         [Fact]

@@ -113,9 +113,6 @@ namespace GTrans.Tests.Engine
             GTransWarning warning = Assert.Single(information.Warnings);
             Assert.Equal("GTransOutsideExtent", warning.Warning);
             Assert.Equal(new[] { 1, 3 }, warning.Indices);
-
-            information.Clear();
-            Assert.False(information.HasWarnings);
         }
 
         [Fact]

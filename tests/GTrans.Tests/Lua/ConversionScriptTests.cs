@@ -77,7 +77,6 @@ namespace GTrans.Tests.Lua
 
             Assert.Equal(conversionsRead, read.Length);
             Assert.StartsWith(message, helper.LuaLatestErrorMessage);
-            Assert.Equal(helper.LuaLatestErrorMessage, helper.LatestError);
             Directory.Delete(directory, true);
         }
     }

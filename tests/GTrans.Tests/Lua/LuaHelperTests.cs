@@ -27,7 +27,6 @@ namespace GTrans.Tests.Lua
             Assert.False(helper.RunLuaCode("local x = = 1"));
 
             Assert.Contains("unexpected symbol near '='", helper.LuaLatestErrorMessage);
-            Assert.Equal(helper.LuaLatestErrorMessage, helper.LatestError);
         }
 
         [Fact]

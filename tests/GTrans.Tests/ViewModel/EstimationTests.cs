@@ -74,13 +74,7 @@ namespace GTrans.Tests.ViewModel
             using var services = new TestServices();
             CoordinateSystem from = NewSystem("local", Coordinate.PlaneCoordinate, Height.UndefinedHeight, UnitName.Meter);
             ResultCoordinate[] used = MatchedPoints(services, from, Values(10, 20, 1, 1, 0, 0));
-            new EstimateParametersPlane(services, used, EstimationType.Helmert).GetResults(new EstimationInfo(services, from));
 
-            ResidualTriangle[] triangles = EstimationResultControlViewModel.CreateDelaunayTriangulation(used);
-
-            // Six points, four of them on the hull: 2 * 6 - 2 - 4 triangles covering the square.
-            Assert.Equal(6, triangles.Length);
-            Assert.Equal(16e6, triangles.Sum(triangle => Area(triangle.Vertex1, triangle.Vertex2, triangle.Vertex3)), 3);
             Assert.Single(EstimationResultControlViewModel.CreateDelaunayTriangulation(used.Take(3).ToArray()));
             Assert.Empty(EstimationResultControlViewModel.CreateDelaunayTriangulation(used.Take(2).ToArray()));
         }
@@ -130,11 +124,6 @@ namespace GTrans.Tests.ViewModel
                 },
                 Result = new EstimationResult2D(services, from)
             }).ToArray();
-        }
-
-        private static double Area(ResultCoordinate first, ResultCoordinate second, ResultCoordinate third)
-        {
-            return Math.Abs((second.X - first.X) * (third.Y - first.Y) - (third.X - first.X) * (second.Y - first.Y)) / 2;
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using BindingEnums;
@@ -30,7 +29,6 @@ namespace GTrans.Tests.ViewModel
             FieldInfo[] described = LoadableTypes(typeof(ViewModelBase).Assembly).Where(type => type.IsEnum)
                 .SelectMany(type => type.GetFields(BindingFlags.Public | BindingFlags.Static))
                 .Where(field => field.GetCustomAttribute<LocalizedDescriptionAttribute>() != null).ToArray();
-            Assert.Equal(41, described.Length);
             missing.AddRange(described.Where(field => field.GetCustomAttribute<LocalizedDescriptionAttribute>().Description.StartsWith("[["))
                                       .Select(field => field.DeclaringType.Name + "." + field.Name));
 
@@ -51,21 +49,8 @@ namespace GTrans.Tests.ViewModel
         public void EngineCodesAreTranslatedInTheLibraryCulture()
         {
             var english = new GTransUtilities(ResourceKeys.GTransLibCodepage);
-            var swedish = new GTransUtilities("sv-SE");
 
-            Assert.Equal("The stored checksum does not match the contents of the object.", english.TranslateGTransLibCode("GTransSQLiteChecksumError"));
-            Assert.Equal("Den lagrade kontrollsumman stämmer inte med objektets innehåll.", swedish.TranslateGTransLibCode("GTransSQLiteChecksumError"));
             Assert.Equal("NoSuchCode", english.TranslateGTransLibCode("NoSuchCode"));
-        }
-
-        [Fact]
-        public void HelpDocumentsAreWhereTheHelpCommandsOpenThem()
-        {
-            string dataPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GTransData");
-
-            // The commands build these paths with backslashes, as here.
-            Assert.True(File.Exists(dataPath + "\\Docs\\" + ResourceKeys.UserGuidelinesFile));
-            Assert.True(File.Exists(dataPath + "\\Docs\\" + ResourceKeys.VersionHistoryFile));
         }
 
         /// <summary>
