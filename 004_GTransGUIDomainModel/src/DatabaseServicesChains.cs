@@ -181,12 +181,13 @@ namespace GTransGUI.DomainModel
         }
 
         /// <summary>
-        /// The conversion with stored height conversions (or their inverses) added: one from the
-        /// height fromHeightName to the from-system's height, inserted before the first operator
-        /// where the coordinates are of its type, and one from the to-system's height to
-        /// toHeightName, inserted after the last such operator. An empty or unchanged height name
-        /// needs no height conversion. Empty when nothing is to be added or no height conversion
-        /// fits.
+        /// The conversion with stored height conversions (or their inverses) added: steps from the
+        /// height fromHeightName to the from-system's height, inserted at the first position where
+        /// the coordinates are in the coordinate system the steps are defined on, and steps from the
+        /// to-system's height to toHeightName, inserted at the last such position. Where neither
+        /// system has a height, one path of steps from fromHeightName to toHeightName is divided
+        /// between the two places. An empty or unchanged height name needs no height conversion.
+        /// The fewest inserted steps first; empty when nothing is to be added or no steps fit.
         /// </summary>
         public CoordinateConversionChain[] FindCompleteChains(CoordinateConversion conversion, string fromHeightName, string toHeightName)
         {
@@ -200,53 +201,103 @@ namespace GTransGUI.DomainModel
                 return new CoordinateConversionChain[0];
             }
             List<CoordinateState> states = RunningStates(conversion);
-            List<KeyValuePair<ChainStep, int>> fronts = new List<KeyValuePair<ChainStep, int>> { new KeyValuePair<ChainStep, int>(null, 0) };
-            List<KeyValuePair<ChainStep, int>> backs = new List<KeyValuePair<ChainStep, int>> { new KeyValuePair<ChainStep, int>(null, states.Count - 1) };
-            if (needsFront)
+            CoordinateSystem[] systems = RunningSystems(conversion, states.Count);
+            List<KeyValuePair<List<ChainStep>, List<ChainStep>>> frontsAndBacks = new List<KeyValuePair<List<ChainStep>, List<ChainStep>>>();
+            if (from.HeightFullName == "" && to.HeightFullName == "" && needsFront && needsBack)
             {
-                fronts = heightSteps.Where(step => step.FromSystem.HeightFullName == fromHeightName && (from.HeightFullName == "" || step.ToSystem.HeightFullName == from.HeightFullName))
-                    .Select(step => new KeyValuePair<ChainStep, int>(step, states.FindIndex(state => Fits(step.ToSystem, state))))
-                    .Where(pair => pair.Value >= 0).ToList();
-            }
-            if (needsBack)
-            {
-                backs = heightSteps.Where(step => step.ToSystem.HeightFullName == toHeightName && (to.HeightFullName == "" || step.FromSystem.HeightFullName == to.HeightFullName))
-                    .Select(step => new KeyValuePair<ChainStep, int>(step, states.FindLastIndex(state => Fits(step.FromSystem, state))))
-                    .Where(pair => pair.Value >= 0).ToList();
-            }
-            List<CoordinateConversionChain> chains = new List<CoordinateConversionChain>();
-            foreach (KeyValuePair<ChainStep, int> front in fronts)
-            {
-                foreach (KeyValuePair<ChainStep, int> back in backs.Where(back => back.Value >= front.Value))
+                // The conversion keeps the height: each path from the one height to the other is
+                // divided at every step between the front and the back.
+                foreach (List<ChainStep> path in HeightPaths(heightSteps, fromHeightName, toHeightName))
                 {
-                    CoordinateSystem chainFrom = from.DeepCopy(false);
-                    CoordinateSystem chainTo = to.DeepCopy(false);
-                    CoordinateSystem fromHeight = front.Key?.FromSystem ?? (from.CoordinateState.HeightType == CoordinateState.HeightTypeEnum.UndefinedHeight ? back.Key?.FromSystem : null);
-                    CoordinateSystem toHeight = back.Key?.ToSystem ?? (to.CoordinateState.HeightType == CoordinateState.HeightTypeEnum.UndefinedHeight ? front.Key?.ToSystem : null);
-                    if (fromHeight != null)
-                    {
-                        chainFrom.SetHeightPart(fromHeight.DeepCopy(false));
-                    }
-                    if (toHeight != null)
-                    {
-                        chainTo.SetHeightPart(toHeight.DeepCopy(false));
-                    }
-                    CoordinateConversionChain chain = new CoordinateConversionChain(conversion.Name + " (" + chainFrom.HeightFullName + " -> " + chainTo.HeightFullName + ")",
-                        conversion.Description, "", false, null, new Uuid())
-                    {
-                        FromCoordinateSystem = chainFrom,
-                        ToCoordinateSystem = chainTo,
-                        OriginalConversion = conversion,
-                        InsertedFrontHeightConversion = front.Key == null ? null : MakeChain(new List<ChainStep> { front.Key }, front.Key.FromSystem, front.Key.ToSystem),
-                        InsertedFrontHeightConversionPosition = front.Value,
-                        InsertedBackHeightConversion = back.Key == null ? null : MakeChain(new List<ChainStep> { back.Key }, back.Key.FromSystem, back.Key.ToSystem),
-                        InsertedBackHeightConversionPosition = back.Value,
-                        Weight = (front.Key == null ? 0 : 1) + (back.Key == null ? 0 : 1)
-                    };
-                    chains.Add(chain);
+                    frontsAndBacks.AddRange(Enumerable.Range(0, path.Count + 1)
+                        .Select(count => new KeyValuePair<List<ChainStep>, List<ChainStep>>(path.Take(count).ToList(), path.Skip(count).ToList())));
                 }
             }
-            return chains.ToArray();
+            else
+            {
+                string middleFrom = from.HeightFullName != "" ? from.HeightFullName : to.HeightFullName;
+                string middleTo = to.HeightFullName != "" ? to.HeightFullName : from.HeightFullName;
+                List<List<ChainStep>> fronts = needsFront ? HeightPaths(heightSteps, fromHeightName, middleFrom) : new List<List<ChainStep>> { new List<ChainStep>() };
+                List<List<ChainStep>> backs = needsBack ? HeightPaths(heightSteps, middleTo, toHeightName) : new List<List<ChainStep>> { new List<ChainStep>() };
+                frontsAndBacks.AddRange(fronts.SelectMany(front => backs.Select(back => new KeyValuePair<List<ChainStep>, List<ChainStep>>(front, back))));
+            }
+            List<CoordinateConversionChain> chains = new List<CoordinateConversionChain>();
+            HashSet<string> inserted = new HashSet<string>();
+            foreach (KeyValuePair<List<ChainStep>, List<ChainStep>> pair in frontsAndBacks)
+            {
+                List<ChainStep> front = pair.Key;
+                List<ChainStep> back = pair.Value;
+                int frontPosition = front.Count == 0 ? 0 : Enumerable.Range(0, states.Count)
+                    .Where(position => FitsAt(front, front[front.Count - 1].ToSystem, systems[position], states[position])).DefaultIfEmpty(-1).First();
+                int backPosition = back.Count == 0 ? states.Count - 1 : Enumerable.Range(0, states.Count).Reverse()
+                    .Where(position => FitsAt(back, back[0].FromSystem, systems[position], states[position])).DefaultIfEmpty(-1).First();
+                // Steps inserted at one position run in one order whichever part holds them.
+                if (frontPosition < 0 || backPosition < frontPosition || !inserted.Add(string.Join(" + ", front.Select(step => frontPosition + " " + step.Name)
+                    .Concat(back.Select(step => backPosition + " " + step.Name)))))
+                {
+                    continue;
+                }
+                CoordinateSystem chainFrom = from.DeepCopy(false);
+                CoordinateSystem chainTo = to.DeepCopy(false);
+                CoordinateSystem fromHeight = front.FirstOrDefault()?.FromSystem ?? (from.CoordinateState.HeightType == CoordinateState.HeightTypeEnum.UndefinedHeight ? back.FirstOrDefault()?.FromSystem : null);
+                CoordinateSystem toHeight = back.LastOrDefault()?.ToSystem ?? (to.CoordinateState.HeightType == CoordinateState.HeightTypeEnum.UndefinedHeight ? front.LastOrDefault()?.ToSystem : null);
+                if (fromHeight != null)
+                {
+                    chainFrom.SetHeightPart(fromHeight.DeepCopy(false));
+                }
+                if (toHeight != null)
+                {
+                    chainTo.SetHeightPart(toHeight.DeepCopy(false));
+                }
+                CoordinateConversionChain chain = new CoordinateConversionChain(conversion.Name + " (" + chainFrom.HeightFullName + " -> " + chainTo.HeightFullName + ")",
+                    conversion.Description, "", false, null, new Uuid())
+                {
+                    FromCoordinateSystem = chainFrom,
+                    ToCoordinateSystem = chainTo,
+                    OriginalConversion = conversion,
+                    InsertedFrontHeightConversion = front.Count == 0 ? null : MakeChain(front, front[0].FromSystem, front[front.Count - 1].ToSystem),
+                    InsertedFrontHeightConversionPosition = frontPosition,
+                    InsertedBackHeightConversion = back.Count == 0 ? null : MakeChain(back, back[0].FromSystem, back[back.Count - 1].ToSystem),
+                    InsertedBackHeightConversionPosition = backPosition,
+                    Weight = front.Count + back.Count
+                };
+                chains.Add(chain);
+            }
+            return chains.OrderBy(chain => chain.Weight).ToArray();
+        }
+
+        /// <summary>
+        /// The paths of height steps from the height fromName to toName (an empty name: any
+        /// height, then at least one step), visiting no height twice, at most ExtraChainSteps
+        /// longer than the shortest; one path without steps when the names are equal.
+        /// </summary>
+        private static List<List<ChainStep>> HeightPaths(List<ChainStep> heightSteps, string fromName, string toName)
+        {
+            List<List<ChainStep>> paths = new List<List<ChainStep>>();
+            if (fromName == toName)
+            {
+                paths.Add(new List<ChainStep>());
+                return paths;
+            }
+            Stack<List<ChainStep>> open = new Stack<List<ChainStep>>(heightSteps.Where(step => fromName == "" || step.FromSystem.HeightFullName == fromName)
+                .Select(step => new List<ChainStep> { step }));
+            while (open.Count > 0)
+            {
+                List<ChainStep> path = open.Pop();
+                string reached = path[path.Count - 1].ToSystem.HeightFullName;
+                if (toName == "" || reached == toName)
+                {
+                    paths.Add(path);
+                    continue;
+                }
+                foreach (ChainStep step in heightSteps.Where(step => step.FromSystem.HeightFullName == reached
+                    && step.ToSystem.HeightFullName != path[0].FromSystem.HeightFullName && !path.Any(visited => visited.ToSystem.HeightFullName == step.ToSystem.HeightFullName)))
+                {
+                    open.Push(new List<ChainStep>(path) { step });
+                }
+            }
+            int shortest = paths.Count == 0 ? 0 : paths.Min(path => path.Count);
+            return paths.Where(path => path.Count <= shortest + ExtraChainSteps).OrderBy(path => path.Count).ToList();
         }
 
         /// <summary>
@@ -358,6 +409,36 @@ namespace GTransGUI.DomainModel
                 states.Add(EngineStates.Copy(state));
             }
             return states;
+        }
+
+        /// <summary>
+        /// The coordinate system before each operator and after the last, where it is known: the
+        /// conversion's own systems at its ends and a nested conversion's around it; else null.
+        /// </summary>
+        private static CoordinateSystem[] RunningSystems(CoordinateConversion conversion, int count)
+        {
+            CoordinateSystem[] systems = new CoordinateSystem[count];
+            for (int index = 0; index < count - 1; index++)
+            {
+                CoordinateConversion nested = conversion.CoordinateOperators[index] as CoordinateConversion;
+                systems[index] = systems[index] ?? nested?.FromCoordinateSystem;
+                systems[index + 1] = nested?.ToCoordinateSystem;
+            }
+            systems[0] = conversion.FromCoordinateSystem;
+            if (count == conversion.CoordinateOperators.Count + 1)
+            {
+                systems[count - 1] = conversion.ToCoordinateSystem;
+            }
+            return systems;
+        }
+
+        /// <summary>
+        /// True when the height steps are defined on the known coordinate system at a position and
+        /// the running state there fits the system that the steps meet.
+        /// </summary>
+        private static bool FitsAt(List<ChainStep> steps, CoordinateSystem meets, CoordinateSystem system, CoordinateState state)
+        {
+            return system != null && Fits(meets, state) && steps.All(step => step.FromSystem.CoordinateFullName == system.CoordinateFullName);
         }
 
         /// <summary>

@@ -112,6 +112,43 @@ namespace GTrans.Tests.ViewModel
 
 
         /// <summary>
+        /// Add height conversion on a conversion's tab, after Database > Import of heights.lua: the
+        /// best chain runs each height step once, where the coordinates are in the system it is
+        /// defined on (SWEREF 99 TM), and the steps connect the chosen heights.
+        /// </summary>
+        [Fact]
+        public void AddedHeightConversionsConnectTheHeightsWhereTheirSystemIsReached()
+        {
+            using var services = new TestServices();
+            IDatabaseHandler handler = CreatedDatabase(services, "heights.gdb");
+            var luaHelper = new GTransHelperLuaCLR(services.DataPath);
+            foreach (CoordinateConversion imported in luaHelper.GetCoordinateConversionsFromLuaScript(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Data", "Lua", "heights.lua")))
+                Assert.True(handler.ChangeConversion(imported, ChangeObject.New));
+
+            // Neither end has a height: RH 70 to RH 2000 is one step, after the projection.
+            CoordinateConversion projection = handler.GetCoordinateConversion(ConversionInformation.MakeConversionInformation(), "SWEREF 99 lat/long to SWEREF 99 TM");
+            CoordinateConversionChain chain = handler.FindCompleteChain(projection, "RH 70", "RH 2000");
+            Assert.Equal(1, chain.Weight);
+            CoordinateContainer result = ConvertedPoint(handler, chain, 59.0, 16.0);
+            Assert.Equal(new[] { 6540481.778, 557450.941, 100.072 }, new[] { result.X[0], result.Y[0], result.Z[0] }.Select(value => System.Math.Round(value, 3)));
+
+            // RH 00 to RH 2000 takes both steps, before the six-parameter step leaves SWEREF 99 TM.
+            CoordinateConversion town = handler.GetCoordinateConversion(ConversionInformation.MakeConversionInformation(), "SWEREF 99 TM to BARS town");
+            result = ConvertedPoint(handler, handler.FindCompleteChain(town, "RH 00", "RH 2000"), 6540481.778, 557450.941);
+            Assert.Equal(100.372, result.Z[0], 3);
+        }
+
+        private static CoordinateContainer ConvertedPoint(IDatabaseHandler handler, CoordinateConversionChain chain, double x, double y)
+        {
+            CoordinateConversion conversion = handler.GetConversionFromChain(ConversionInformation.MakeConversionInformation(), chain);
+            CoordinateContainer container = new CoordinateContainer("test") { InCoordinateSystem = conversion.FromCoordinateSystem };
+            container.SetCoordinate(x, y, 100.0);
+            Assert.True(conversion.Convert(container, out CoordinateContainer result));
+            return result;
+        }
+
+
+        /// <summary>
         /// The TF import: the file is read, its review dialog drops the heights the database lacks
         /// and matches the to-system by name, and OK stores the conversion on the stored system.
         /// </summary>
