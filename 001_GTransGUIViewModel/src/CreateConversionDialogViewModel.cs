@@ -261,13 +261,12 @@ namespace GTransGUI.ViewModel
                 // check conversion name
                 if (string.IsNullOrEmpty(propertyName) || propertyName == nameof(ConversionName))
                 {
-                    if (string.IsNullOrEmpty(ConversionName)) sb.Append(Properties.Resource.ErrorNonEmptyName);
+                    if (string.IsNullOrEmpty(ConversionName)) sb.Append(Properties.Resource.ErrorNonEmptyName + "\n");
                     // Names must be unique among all stored conversions, not only among those of
                     // the same systems.
-                    if (_allConversions.Any(s => s.Name == ConversionName)) sb.Append(Properties.Resource.ErrorUniqueName);
+                    if (_allConversions.Any(s => s.Name == ConversionName)) sb.Append(Properties.Resource.ErrorUniqueName + "\n");
                 }
-                // Drops the last character of the collected text, taken to be a separator ending
-                // each resource message.
+                // Each message ends with "\n", and the last one is removed.
                 if (sb.Length != 0) return sb.Remove(sb.Length - 1, 1).ToString();
                 else return null;
             }

@@ -396,12 +396,12 @@ namespace GTransGUI.ViewModel
                 {
                     if (string.IsNullOrEmpty(ConversionName))
                     {
-                        errorMsg.Append(Resource.ErrorNonEmptyName);
+                        errorMsg.Append(Resource.ErrorNonEmptyName + "\n");
                     }
                 }
                 if (errorMsg.Length > 0)
                 {
-                    // The last character of the message is dropped before it is returned, and null
+                    // The message ends with "\n", which is dropped before it is returned, and null
                     // means no error.
                     return errorMsg.Remove(errorMsg.Length - 1, 1).ToString();
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using GTransCLR;
+using GTransGUI.DomainModel;
 using GTransGUI.ViewModel;
 using Mapsui.Layers;
 using Mapsui.Providers;
@@ -68,13 +69,17 @@ namespace GTrans.Tests.ViewModel
             Assert.Equal(used.Max(point => point.Result.Length), info.MaxLength);
         }
 
+        /// <summary>
+        /// The estimated points are triangulated for the residual map, and the create- and
+        /// export-conversion dialogs, given them, check the conversion name with whole messages.
+        /// </summary>
         [Fact]
-        public void EstimatedPointsAreTriangulatedForTheResidualMap()
+        public void EstimatedPointsAreTriangulatedForTheResidualMapAndTheConversionDialogs()
         {
             using var services = new TestServices();
             CoordinateSystem from = NewSystem("local", Coordinate.PlaneCoordinate, Height.UndefinedHeight, UnitName.Meter);
             ResultCoordinate[] used = MatchedPoints(services, from, Values(10, 20, 1, 1, 0, 0));
-            new EstimateParametersPlane(services, used, EstimationType.Helmert).GetResults(new EstimationInfo(services, from));
+            TransformationPlaneSixParameter transformation = new EstimateParametersPlane(services, used, EstimationType.Helmert).GetResults(new EstimationInfo(services, from));
 
             ResidualTriangle[] triangles = EstimationResultControlViewModel.CreateDelaunayTriangulation(used);
 
@@ -83,6 +88,18 @@ namespace GTrans.Tests.ViewModel
             Assert.Equal(16e6, triangles.Sum(triangle => Area(triangle.Vertex1, triangle.Vertex2, triangle.Vertex3)), 3);
             Assert.Single(EstimationResultControlViewModel.CreateDelaunayTriangulation(used.Take(3).ToArray()));
             Assert.Empty(EstimationResultControlViewModel.CreateDelaunayTriangulation(used.Take(2).ToArray()));
+
+            // Create conversion, stored, then again with the same name; export with no name.
+            services.DatabaseHandler.SetDatabase(services.DataPath, "estimation.gdb");
+            CoordinateSystem to = NewSystem("TM", Coordinate.PlaneCoordinate, Height.UndefinedHeight, UnitName.Meter);
+            var create = new CreateConversionDialogViewModel(services, from, to, transformation, triangles, used) { ConversionName = "local to TM" };
+            Assert.Null(create[nameof(create.ConversionName)]);
+            services.DatabaseHandler.ChangeConversion(create.CreateCoordinateConversion().CoordinateConversion, ChangeObject.Add);
+            Assert.Equal(Properties.Resource.ErrorUniqueName, create[nameof(create.ConversionName)]);
+            create.ConversionName = "";
+            Assert.Equal(Properties.Resource.ErrorNonEmptyName, create[nameof(create.ConversionName)]);
+            var export = new ExportConversionDialogViewModel(services, from, to, transformation, triangles, used) { ConversionName = "" };
+            Assert.Equal(Properties.Resource.ErrorNonEmptyName, export[nameof(export.ConversionName)]);
         }
 
         /// <summary>
