@@ -141,8 +141,8 @@ namespace GTransGUI.ViewModel.Dialogs
             // The map is added to the collection before Setup is called, so it is already listed
             // when Setup runs.
             map.Setup( _serviceProvider,this);
-            // A new map is in the maps' coordinate system too.
-            map.CoordinateSystemName = MapCoordinateSystemName;
+            // A new map is in the maps' coordinate system too, when one is set.
+            if (!string.IsNullOrEmpty(_mapCoordinateSystemName)) map.CoordinateSystemName = _mapCoordinateSystemName;
             // NrMaps has no setter, so a change notification is raised by hand whenever the count
             // changes.
             OnPropertyChanged("NrMaps");
