@@ -380,6 +380,8 @@ namespace GTransGUI.ViewModel
             // A database change drops the active conversion, since it belongs to the previous
             // database.
             ActiveDatabase = _serviceProvider!.DatabaseHandler.DatabaseName;
+            // The path can change with the name kept, so it is announced on every change.
+            OnPropertyChanged("DatabasePath");
             ActiveConversionVM = null;
         }
         #endregion
