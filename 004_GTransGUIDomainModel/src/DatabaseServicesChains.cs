@@ -98,25 +98,7 @@ namespace GTransGUI.DomainModel
                 }
                 return chains;
             }
-            Dictionary<string, int> stepsToGoal = new Dictionary<string, int> { { toSystemName, 0 } };
-            Queue<string> queue = new Queue<string>();
-            queue.Enqueue(toSystemName);
-            while (queue.Count > 0)
-            {
-                string name = queue.Dequeue();
-                foreach (ChainStep step in steps.Where(step => step.ToSystem.Name == name && !stepsToGoal.ContainsKey(step.FromSystem.Name)))
-                {
-                    stepsToGoal[step.FromSystem.Name] = stepsToGoal[name] + 1;
-                    queue.Enqueue(step.FromSystem.Name);
-                }
-            }
-            if (!stepsToGoal.TryGetValue(fromSystemName, out int shortest))
-            {
-                return chains;
-            }
-            List<List<ChainStep>> paths = new List<List<ChainStep>>();
-            AddPaths(new List<ChainStep>(), fromSystemName, toSystemName, shortest + ExtraChainSteps, stepsToGoal, steps, paths);
-            return paths.OrderBy(path => path.Count).ThenBy(path => path.Count(step => step.Inverse))
+            return Paths(steps, fromSystemName, toSystemName, system => system.Name).OrderBy(path => path.Count).ThenBy(path => path.Count(step => step.Inverse))
                 .ThenBy(path => string.Join(" + ", path.Select(step => step.Name)), System.StringComparer.Ordinal)
                 .Select(path => MakeChain(path, path[0].FromSystem, path[path.Count - 1].ToSystem)).ToList();
         }
@@ -267,35 +249,19 @@ namespace GTransGUI.DomainModel
         }
 
         /// <summary>
-        /// The paths of height steps from the height fromName to toName (an empty name: any
-        /// height, then at least one step), visiting no height twice, at most ExtraChainSteps
-        /// longer than the shortest; one path without steps when the names are equal.
+        /// The Paths of height steps from the height fromName to toName. An empty name is any
+        /// height: to any height, the single steps from fromName; from any height, the paths from
+        /// every other height, at most ExtraChainSteps longer than the shortest of them.
         /// </summary>
         private static List<List<ChainStep>> HeightPaths(List<ChainStep> heightSteps, string fromName, string toName)
         {
-            List<List<ChainStep>> paths = new List<List<ChainStep>>();
-            if (fromName == toName)
+            System.Func<CoordinateSystem, string> height = system => system.HeightFullName;
+            if (toName == "")
             {
-                paths.Add(new List<ChainStep>());
-                return paths;
+                return heightSteps.Where(step => height(step.FromSystem) == fromName).Select(step => new List<ChainStep> { step }).ToList();
             }
-            Stack<List<ChainStep>> open = new Stack<List<ChainStep>>(heightSteps.Where(step => fromName == "" || step.FromSystem.HeightFullName == fromName)
-                .Select(step => new List<ChainStep> { step }));
-            while (open.Count > 0)
-            {
-                List<ChainStep> path = open.Pop();
-                string reached = path[path.Count - 1].ToSystem.HeightFullName;
-                if (toName == "" || reached == toName)
-                {
-                    paths.Add(path);
-                    continue;
-                }
-                foreach (ChainStep step in heightSteps.Where(step => step.FromSystem.HeightFullName == reached
-                    && step.ToSystem.HeightFullName != path[0].FromSystem.HeightFullName && !path.Any(visited => visited.ToSystem.HeightFullName == step.ToSystem.HeightFullName)))
-                {
-                    open.Push(new List<ChainStep>(path) { step });
-                }
-            }
+            List<List<ChainStep>> paths = (fromName == "" ? heightSteps.Select(step => height(step.FromSystem)).Where(name => name != toName).Distinct() : new[] { fromName })
+                .SelectMany(start => Paths(heightSteps, start, toName, height)).ToList();
             int shortest = paths.Count == 0 ? 0 : paths.Min(path => path.Count);
             return paths.Where(path => path.Count <= shortest + ExtraChainSteps).OrderBy(path => path.Count).ToList();
         }
@@ -325,25 +291,52 @@ namespace GTransGUI.DomainModel
         }
 
         /// <summary>
+        /// The paths of steps from the system (as named by name) fromName to toName, visiting no
+        /// system twice, at most ExtraChainSteps longer than the shortest; one path without steps
+        /// when the names are equal.
+        /// </summary>
+        private static List<List<ChainStep>> Paths(List<ChainStep> steps, string fromName, string toName, System.Func<CoordinateSystem, string> name)
+        {
+            List<List<ChainStep>> paths = new List<List<ChainStep>>();
+            Dictionary<string, int> stepsToGoal = new Dictionary<string, int> { { toName, 0 } };
+            Queue<string> queue = new Queue<string>();
+            queue.Enqueue(toName);
+            while (queue.Count > 0)
+            {
+                string reached = queue.Dequeue();
+                foreach (ChainStep step in steps.Where(step => name(step.ToSystem) == reached && !stepsToGoal.ContainsKey(name(step.FromSystem))))
+                {
+                    stepsToGoal[name(step.FromSystem)] = stepsToGoal[reached] + 1;
+                    queue.Enqueue(name(step.FromSystem));
+                }
+            }
+            if (stepsToGoal.TryGetValue(fromName, out int shortest))
+            {
+                AddPaths(new List<ChainStep>(), fromName, toName, shortest + ExtraChainSteps, stepsToGoal, steps, name, paths);
+            }
+            return paths;
+        }
+
+        /// <summary>
         /// Adds every path from systemName to goal of at most maxSteps steps, visiting no system
         /// twice; stepsToGoal holds the fewest steps from each system to the goal.
         /// </summary>
         private static void AddPaths(List<ChainStep> path, string systemName, string goal, int maxSteps, Dictionary<string, int> stepsToGoal,
-            List<ChainStep> steps, List<List<ChainStep>> paths)
+            List<ChainStep> steps, System.Func<CoordinateSystem, string> name, List<List<ChainStep>> paths)
         {
             if (systemName == goal)
             {
                 paths.Add(new List<ChainStep>(path));
                 return;
             }
-            foreach (ChainStep step in steps.Where(step => step.FromSystem.Name == systemName))
+            foreach (ChainStep step in steps.Where(step => name(step.FromSystem) == systemName))
             {
-                string next = step.ToSystem.Name;
+                string next = name(step.ToSystem);
                 if (stepsToGoal.TryGetValue(next, out int remaining) && path.Count + 1 + remaining <= maxSteps
-                    && next != systemName && !path.Any(visited => visited.FromSystem.Name == next))
+                    && next != systemName && !path.Any(visited => name(visited.FromSystem) == next))
                 {
                     path.Add(step);
-                    AddPaths(path, next, goal, maxSteps, stepsToGoal, steps, paths);
+                    AddPaths(path, next, goal, maxSteps, stepsToGoal, steps, name, paths);
                     path.RemoveAt(path.Count - 1);
                 }
             }

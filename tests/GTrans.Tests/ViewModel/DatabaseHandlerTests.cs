@@ -141,9 +141,7 @@ namespace GTrans.Tests.ViewModel
         private static CoordinateContainer ConvertedPoint(IDatabaseHandler handler, CoordinateConversionChain chain, double x, double y)
         {
             CoordinateConversion conversion = handler.GetConversionFromChain(ConversionInformation.MakeConversionInformation(), chain);
-            CoordinateContainer container = new CoordinateContainer("test") { InCoordinateSystem = conversion.FromCoordinateSystem };
-            container.SetCoordinate(x, y, 100.0);
-            Assert.True(conversion.Convert(container, out CoordinateContainer result));
+            Assert.True(conversion.Convert(Container(new[] { x }, new[] { y }, new[] { 100.0 }), out CoordinateContainer result));
             return result;
         }
 
