@@ -44,8 +44,9 @@ namespace GTransGUI.ViewModel.CommonControls
             // Ex. G 3 Deg
             if (string.IsNullOrEmpty(originalString))
             {
-                // Empty input leaves _angle null. RefreshGTransString would then throw on the
-                // first AngleType change.
+                // Empty input starts with an empty angle in degrees, matching the default AngleType.
+                _angle = string.Empty;
+                _angleType = "Deg";
                 return;
             }
             var tokens = originalString.Split();
@@ -150,11 +151,11 @@ namespace GTransGUI.ViewModel.CommonControls
             string angleString = _angle;
             if (_angle.StartsWith("G", StringComparison.CurrentCultureIgnoreCase))
             {
-                angleString = _angle.Substring(2);
+                angleString = _angle.Substring(Math.Min(2, _angle.Length));
             }
             if (_angle.StartsWith("S", StringComparison.CurrentCultureIgnoreCase))
             {
-                angleString = _angle.Substring(2);
+                angleString = _angle.Substring(Math.Min(2, _angle.Length));
             }
             string gTransString = _offset + " " + angleString + " " + _angleType;
             if (GTransStringChanged != null)
