@@ -125,6 +125,7 @@ namespace GTransGUI.ViewModel.CoordinateConversionCreate
             var empty = new GTransCLR.CoordinateConversion(
                 "", "", "", false, null, new GTransCLR.Uuid(0, 0));
             var viewModel = GenerateViewModels.Apply(empty, _viewModelService) as CoordinateConversionViewModel;
+            _originalCoordinateConversion = null;
             CoordinateConversionVM = viewModel;
             // Redundant after the setter, but it keeps the flag true even if the setter saw the
             // same instance.
