@@ -156,6 +156,8 @@ namespace GTransGUI.ViewModel.CoordinateConversionSelection
             // times; without the clear, duplicate sort descriptions would pile up.
             ResultCoordinateConversions.SortDescriptions.Clear();
             ResultCoordinateConversions.SortDescriptions.Add(new SortDescription("Name", ListSortDirection.Ascending));
+            OnPropertyChanged("IsCoordinateConversionsEmpty");
+            OnPropertyChanged("IsFindCoordinateConversionChainApplicable");
         }
 
         public bool ShowHeightSystems
