@@ -345,11 +345,11 @@ namespace GTransGUI.ViewModel.CoordinateConversionTransform
 			}
 			else if (e.Action == NotifyCollectionChangedAction.Add && e.NewItems != null)
 			{
-                // Only the first new item is checked for validity, and the whole batch is added or
-                // skipped on that check.
+                // Only the first new item decides whether the batch is added; the items without a
+                // valid coordinate are left out of it.
                 if (FromCoordinatesToBackgroundMapConversion != null && e.NewItems.Count > 0 && ((CellData)e.NewItems[0]).FromCoordinate.IsValid)
                 {
-                    var cells = e.NewItems.Cast<CellData>().ToArray();
+                    var cells = e.NewItems.Cast<CellData>().Where(c => c.FromCoordinate.IsValid).ToArray();
 					AddCells(cells);
                 }
             }
@@ -378,7 +378,7 @@ namespace GTransGUI.ViewModel.CoordinateConversionTransform
 			}
 			// The layers are rebuilt after every collection event, including actions that are not
 			// handled above.
-			UpdateCoordinateLayer();
+			UpdateSelectedCoordinates();
 		}
 
 		#region overlay
