@@ -236,14 +236,13 @@ namespace GTransGUI.ViewModel
             }
 
             string searchstringLower = searchString.ToLower();
-            // Reads FromCoordinateSystem.Name directly, so both systems must be set for this to be
-            // reached.
-            if (FromCoordinateSystem.Name.ToLower().Contains(searchstringLower))
+            // A system that is not set yet does not match.
+            if (FromCoordinateSystem?.Name?.ToLower().Contains(searchstringLower) == true)
             {
                return true;
             }
 
-            if (ToCoordinateSystem.Name.ToLower().Contains(searchstringLower))
+            if (ToCoordinateSystem?.Name?.ToLower().Contains(searchstringLower) == true)
             {
                return true;
             }
