@@ -69,10 +69,10 @@ namespace GTransGUI.ViewModel
                     // An unused from-coordinate never consumes a used to-coordinate. It only lets
                     // one unused to-coordinate advance alongside it.
                     toItem = (iTo < toCoordinates.Length) ? toCoordinates[iTo] : null;
-                    if ((toItem != null) && (toItem.Used)) matchingIndex.Add(new MatchedCoordinate { FromCoordinate = fromItem, ToCoordinate = null });
+                    if ((toItem == null) || (toItem.Used)) matchingIndex.Add(new MatchedCoordinate { FromCoordinate = fromItem, ToCoordinate = null });
                     if ((toItem != null) && (!toItem.Used))
                     {
-                        matchingIndex.Add(new MatchedCoordinate { FromCoordinate = null, ToCoordinate = toItem });
+                        matchingIndex.Add(new MatchedCoordinate { FromCoordinate = fromItem, ToCoordinate = toItem });
                         iTo++;
                     }
                 }
