@@ -25,7 +25,7 @@ namespace GTransGUI.ViewModel.Dialogs
         {
             CancelEnabled = false;
             _worker = worker;
-            Message = "Canceling23";
+            Message = string.Empty;
         }
         /// <summary>
         /// Triggers the background process by starting BackgroundWorker object. REturns immediately and enabled cancel button.
