@@ -241,12 +241,21 @@ namespace GTransGUI.ViewModel.Dialogs
             if (editedItem != null)
             {
                 // The edited copy replaces the original at the same position, so the original
-                // object is no longer in the collection. Editing the same item twice puts two
-                // entries in the edited list.
-                int index = Items.IndexOf(SelectedItem);
-                Items.Remove(SelectedItem);
+                // object is no longer in the collection. The copy also replaces the original in
+                // the added or edited list, so each item appears there once.
+                GTransObjectViewModel original = SelectedItem;
+                int index = Items.IndexOf(original);
+                Items.Remove(original);
                 Items.Insert(index,editedItem);
-                EditedItems.Add(editedItem);
+                if (AddedItems.Remove(original))
+                {
+                    AddedItems.Add(editedItem);
+                }
+                else
+                {
+                    EditedItems.Remove(original);
+                    EditedItems.Add(editedItem);
+                }
                 SelectedItem = editedItem;
             }
             SelectedItem.ViewModelService.EditItem = null;
