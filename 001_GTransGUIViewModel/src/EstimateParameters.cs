@@ -190,10 +190,10 @@ namespace GTransGUI.ViewModel
                 if (item.Result.Length > info.MaxLength) info.MaxLength = item.Result.Length;
             }
 
-            // Divides the root of the squared-residual sum by the redundancy 2n − u. For example,
+            // Takes the root of the squared-residual sum divided by the redundancy 2n − u. For example,
             // 3 Helmert points give 6 − 4 = 2. Equal values make the divisor zero, and larger u
             // makes it negative.
-            info.StandardUncertainty = Math.Sqrt(SpecialSum(usedCells, (c) => c.Result.VX * c.Result.VX + c.Result.VY * c.Result.VY)) / (2 * info.NrUsed - info.NrUnknowns);
+            info.StandardUncertainty = Math.Sqrt(SpecialSum(usedCells, (c) => c.Result.VX * c.Result.VX + c.Result.VY * c.Result.VY) / (2 * info.NrUsed - info.NrUnknowns));
         }
 
         private static TransformationPlaneSixParameter IdentityEstimation(ResultCoordinate[] usedCells, EstimationInfo info)
@@ -252,9 +252,9 @@ namespace GTransGUI.ViewModel
             double xXPlusyY = SpecialSum(fromCoords, toCoords, (c1, c2) => c1.X * c2.X + c1.Y * c2.Y);
             double xYMinusyX = SpecialSum(fromCoords, toCoords, (c1, c2) => c1.X * c2.Y - c1.Y * c2.X);
 
-            // Atan keeps theta within ±90°, so a rotation near 180° resolves to the opposite
-            // direction. A zero denominator gives infinity, and theta becomes ±90°.
-            double theta = Math.Atan(xYMinusyX / xXPlusyY);
+            // Atan2 uses the signs of both sums, so theta covers the full circle. Both sums zero
+            // give theta zero.
+            double theta = Math.Atan2(xYMinusyX, xXPlusyY);
             double costh = Math.Cos(theta);
             double sinth = Math.Sin(theta);
 
