@@ -20,6 +20,7 @@ public class EstimationInfoControlViewModel : ViewModelBase
     {
         _serviceProvider = serviceProvider;
         _info = info;
+        SetupData();
     }
 
     public EstimationInfo EstimationInfo
