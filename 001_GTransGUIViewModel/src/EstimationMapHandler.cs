@@ -231,12 +231,14 @@ namespace GTransGUI.ViewModel
         private void SetAllCoordinates()
         {
             bool hasMapService = HasMapService;
-            // On null the points layer is assumed to exist already; on the first call it would
-            // not, and this would throw.
+            // On null the points layer is cleared, if it has been created yet.
             if (_allCoordinates == null)
             {
-                _mapCoordinatesLayer.DataSource = null;
-                _mapCoordinatesLayer.DataHasChanged();
+                if (_mapCoordinatesLayer != null)
+                {
+                    _mapCoordinatesLayer.DataSource = null;
+                    _mapCoordinatesLayer.DataHasChanged();
+                }
                 return;
             }
             _mapCoordinates = new MapCoordinate[_allCoordinates.Length];
@@ -371,7 +373,7 @@ namespace GTransGUI.ViewModel
 
         /// <summary>
         /// Order matters: SetAllCoordinates fills MapCoordinate on each result, and the triangle
-        /// vertices need it. The final refresh assumes SetAllCoordinates created the points layer.
+        /// vertices need it. The final refresh is skipped when no points layer exists yet.
         /// </summary>
         public void EstimationCompletedEvent(ResultCoordinate[] allCoordinates, ResultCoordinate[] usedCoordinates, ResidualTriangle[] residualTriangles)
         {
@@ -381,7 +383,8 @@ namespace GTransGUI.ViewModel
             _residualTriangles = residualTriangles;
             SetAllCoordinates();
             GenerateTriangles();
-            _mapCoordinatesLayer.DataHasChanged();
+            if (_mapCoordinatesLayer != null)
+                _mapCoordinatesLayer.DataHasChanged();
         }
 
         public void Clear()
@@ -508,7 +511,7 @@ namespace GTransGUI.ViewModel
                 }
                 TrianglesLayer.DataHasChanged();
                 var visTriangles = VariationTriangle.CreateVariationTriangles(_residualTriangles);
-                _variationTrianglesVisTool.SetVariationTriangles(visTriangles);
+                _variationTrianglesVisTool?.SetVariationTriangles(visTriangles);
             }
         }
 
@@ -571,11 +574,11 @@ namespace GTransGUI.ViewModel
             }
             // Line widths and text are scaled relative to an 800 px tall image, e.g. height 1600
             // gives scale 2 and doubles every stroke.
-            PrintMode = true;
             float oldheight = 800.0f;
             float newheight = height;
             float scale = newheight / oldheight;
             MapToPrintScale = scale;
+            PrintMode = true;
             byte gray = 150;
             var greyOut = Color.FromArgb(255, gray, gray, gray);
 
@@ -595,7 +598,7 @@ namespace GTransGUI.ViewModel
 
             var renderer = new MapRenderer();
             var layers = new List<ILayer>();
-            if (includeTriangles)
+            if (includeTriangles && TrianglesLayer != null)
             {
                 if (!TrianglesLayer.Enabled)
                 {
