@@ -291,7 +291,7 @@ namespace GTransGUI.ViewModel
             FromCoordinates = null;
             ToCoordinates = null;
             // The collection is emptied in place and then handed back to the view.
-            _matchedCoordinates.Clear();
+            _matchedCoordinates?.Clear();
 
             MatchedCoordinatesView = System.Windows.Data.CollectionViewSource.GetDefaultView(_matchedCoordinates);
             _eventAggregator.PublishEvent(new MatchedCoordinatesChangedEvent() { ResultCoordinates = null, FromCoordinateSystem = null, ToCoordinateSystem = null });
