@@ -20,6 +20,13 @@ namespace GTransGUI.ViewModel
             BinaryWriter bw = null;
             try
             {
+                string fromChecksumCalculated = ConvertFromManaged.CalculateChecksum(matchCoordinates.FromCoordinateSystem);
+                if (!string.IsNullOrEmpty(matchCoordinates.FromCoordinateSystem.Checksum) && fromChecksumCalculated != matchCoordinates.FromCoordinateSystem.Checksum)
+                    return false;
+                string toChecksumCalculated = ConvertFromManaged.CalculateChecksum(matchCoordinates.ToCoordinateSystem);
+                if (!string.IsNullOrEmpty(matchCoordinates.ToCoordinateSystem.Checksum) && toChecksumCalculated != matchCoordinates.ToCoordinateSystem.Checksum)
+                    return false;
+
                 FileStream fs = new FileStream(filename, FileMode.Create);
                 bw = new BinaryWriter(fs);
                 bw.Write(VERSION1);
@@ -40,28 +47,10 @@ namespace GTransGUI.ViewModel
                 CoordinateConversion pair = new CoordinateConversion("temp", "", "", false, null, new Uuid(0L, 0L)) { FromCoordinateSystem = matchCoordinates.FromCoordinateSystem, ToCoordinateSystem = matchCoordinates.ToCoordinateSystem}.DeepCopy(false);
                 string fromCoordinateSystemJSON = JsonConvert.SerializeObject(pair.FromCoordinateSystem, new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.Auto });
                 bw.Write(fromCoordinateSystemJSON);
-                string fromChecksumCalculated = ConvertFromManaged.CalculateChecksum(matchCoordinates.FromCoordinateSystem);
-                if(!string.IsNullOrEmpty(matchCoordinates.FromCoordinateSystem.Checksum))
-                {
-                    if (fromChecksumCalculated != matchCoordinates.FromCoordinateSystem.Checksum)
-                    {
-                        bw.Close();
-                        return false;
-                    }
-                }
                 bw.Write(fromChecksumCalculated);
 
                 string toCoordinateSystemJSON = JsonConvert.SerializeObject(pair.ToCoordinateSystem, new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.Auto });
                 bw.Write(toCoordinateSystemJSON);
-                string toChecksumCalculated = ConvertFromManaged.CalculateChecksum(matchCoordinates.ToCoordinateSystem);
-                if (!string.IsNullOrEmpty(matchCoordinates.ToCoordinateSystem.Checksum))
-                {
-                    if (toChecksumCalculated != matchCoordinates.ToCoordinateSystem.Checksum)
-                    {
-                        bw.Close();
-                        return false;
-                    }
-                }
                 bw.Write(toChecksumCalculated);
 
 
@@ -278,7 +267,7 @@ namespace GTransGUI.ViewModel
                 string toContainerName = br.ReadString();
                 matchCoordinates.ToContainerName = toContainerName;
             }
-            ReadInputCoordinates(serviceProvider, fromCoordinateSystem, br, toCoords);
+            ReadInputCoordinates(serviceProvider, toCoordinateSystem, br, toCoords);
 
             resultControl.ShowNameColumn = br.ReadBoolean();
             resultControl.ShowVxColumn = br.ReadBoolean();
