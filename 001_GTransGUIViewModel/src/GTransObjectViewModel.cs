@@ -163,7 +163,7 @@ namespace GTransGUI.ViewModel {
         public GTransObjectViewModel Parent { get; set; }
 
         // These are in the viewmodel because data that is not empty and invalid looks bad in the roject explorer.
-        public GTransObject GTransObject { get; private set; }
+        public GTransObject GTransObject { get; protected set; }
 
         // For the listbox
         public string Name {

@@ -36,7 +36,7 @@ namespace GTransGUI.ViewModel
                     // this view model.
                     if (GaussProjection != null)
                         GaussProjection.PropertyChanged -= DomainModelPropertyChanged;
-                    GaussProjection = value;
+                    GTransObject = value;
                     OnPropertyChanged(nameof(GaussProjection), true);
                     if (GaussProjection != null)
                         GaussProjection.PropertyChanged += DomainModelPropertyChanged;
