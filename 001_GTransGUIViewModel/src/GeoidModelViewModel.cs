@@ -81,7 +81,7 @@ namespace GTransGUI.ViewModel {
                     if (GeoidModel != null) {
                         GeoidModel.PropertyChanged -= DomainModelPropertyChanged;
                     }
-                    GeoidModel = value;
+                    GTransObject = value;
                     OnPropertyChanged("GeoidModel", true);
                     if (GeoidModel != null) {
                         GeoidModel.PropertyChanged += DomainModelPropertyChanged;
@@ -147,10 +147,11 @@ namespace GTransGUI.ViewModel {
             }
         }
         private void SelectEllipsoid() {
-            // A cancelled selection returns null, and assigning null clears the current ellipsoid.
-            // ReferenceSystemViewModel keeps the old one in that case.
-            EllipsoidViewModel = UserSelect.SelectEllipsoid(ViewModelService, true);
-            if(EllipsoidViewModel != null) {
+            // A cancelled selection returns null, and the current ellipsoid is then kept.
+            // ReferenceSystemViewModel keeps the old one in that case too.
+            var selected = UserSelect.SelectEllipsoid(ViewModelService, true);
+            if(selected != null) {
+                EllipsoidViewModel = selected;
                 Ellipsoid = EllipsoidViewModel.Ellipsoid;
             }
         }
