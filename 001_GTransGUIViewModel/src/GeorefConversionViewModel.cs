@@ -44,7 +44,7 @@ namespace GTransGUI.ViewModel
                {
                   GeorefConversion.PropertyChanged -= new PropertyChangedEventHandler(DomainModelPropertyChanged);
                }
-               GeorefConversion = value;
+               GTransObject = value;
                OnPropertyChanged("GeorefConversion");
                if (GeorefConversion != null)
                {
