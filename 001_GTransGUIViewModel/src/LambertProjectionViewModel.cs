@@ -34,7 +34,7 @@ namespace GTransGUI.ViewModel
                     // notifications stop.
                     if (LambertProjection != null)
                         LambertProjection.PropertyChanged -= DomainModelPropertyChanged;
-                    LambertProjection = value;
+                    GTransObject = value;
                     OnPropertyChanged(nameof(LambertProjection), true);
                     if (LambertProjection != null)
                         LambertProjection.PropertyChanged += DomainModelPropertyChanged;
