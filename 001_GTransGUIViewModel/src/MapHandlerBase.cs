@@ -283,6 +283,7 @@ namespace GTransGUI.ViewModel
                     _backgroundMapLayer = SelectedBackgroundMap.GetLayer(_serviceProvider);
                     _backgroundMapLayer.Opacity = BackgroundMapTransparency;
                     _backgroundMapLayer.DataHasChanged();
+                    UpdateMapConversion();
                     RefreshMapLayers();
                     OnPropertyChanged(() => SelectedBackgroundMap);
                 }
