@@ -908,6 +908,9 @@ namespace GTransGUI.ViewModel.Report
 
             foreach (var v in eSection.Results.ResultCoordinates)
             {
+                if (v == null)
+                    continue;
+
                 row = table.AddRow();
                 row.Borders.Color = MigraDoc.DocumentObjectModel.Colors.DarkGray;
 
@@ -1204,7 +1207,7 @@ namespace GTransGUI.ViewModel.Report
         }
 
         /// <summary>
-        /// Adds two rows in the written-out form xt = a1 xf - a2 yf + a5 and yt = a3 xf + a4 yf +
+        /// Adds two rows in the written-out form xt = a1 xf + a2 yf + a5 and yt = a3 xf + a4 yf +
         /// a6. With null values the symbols are printed. Otherwise the values[0..5] indexes are the
         /// same as in WriteMatrix.
         /// </summary>
@@ -1234,9 +1237,9 @@ namespace GTransGUI.ViewModel.Report
             pg.AddText("x");
             pg.AddFormattedText("f").Subscript = true;
 
-            // -
+            // +
             pg = row.Cells[3].AddParagraph();
-            pg.AddText("-");
+            pg.AddText("+");
 
             // a2 * y_f
             pg = row.Cells[4].AddParagraph();
