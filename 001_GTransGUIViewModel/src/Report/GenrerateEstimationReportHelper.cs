@@ -91,6 +91,12 @@ namespace GTransGUI.ViewModel.Report
                 {
                     File.Delete(_filename);
                 }
+                _serviceProvider.DialogService.ShowDialog(_parent, new GTransMessageBoxViewModel
+                {
+                    Caption = ResourceKeys.Error,
+                    Message = e.Error.Message,
+                    Header = ResourceKeys.Message
+                });
             }
         }
     }
