@@ -27,12 +27,12 @@ namespace GTransGUI.ViewModel
       }
       set
       {
-        // The setter assigns the property itself rather than a field, so it is recursive.
+        // The setter stores the value in the underlying object that the getter reads.
         if (ResidualSurfaceHeight != value)
         {
           if (ResidualSurfaceHeight != null)
             ResidualSurfaceHeight.PropertyChanged -= DomainModelPropertyChanged;
-          ResidualSurfaceHeight = value;
+          GTransObject = value;
           OnPropertyChanged(nameof(ResidualSurfaceHeight));
           if (ResidualSurfaceHeight != null)
             ResidualSurfaceHeight.PropertyChanged += DomainModelPropertyChanged;
