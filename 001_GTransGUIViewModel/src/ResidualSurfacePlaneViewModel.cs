@@ -27,12 +27,12 @@ namespace GTransGUI.ViewModel
       }
       set
       {
-        // The setter assigns the property itself rather than a field, so it is recursive.
+        // The setter stores the value in the underlying object that the getter reads.
         if (ResidualSurfacePlane != value)
         {
           if (ResidualSurfacePlane != null)
             ResidualSurfacePlane.PropertyChanged -= DomainModelPropertyChanged;
-          ResidualSurfacePlane = value;
+          GTransObject = value;
           OnPropertyChanged(nameof(ResidualSurfacePlane));
           if (ResidualSurfacePlane != null)
             ResidualSurfacePlane.PropertyChanged += DomainModelPropertyChanged;
