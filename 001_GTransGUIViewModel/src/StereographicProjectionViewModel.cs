@@ -69,12 +69,12 @@ namespace GTransGUI.ViewModel
       }
       set
       {
-        // The setter assigns the property itself rather than a field, so it is recursive.
+        // The setter stores the value in the underlying object that the getter reads.
         if (StereographicProjection != value)
         {
           if (StereographicProjection != null)
             StereographicProjection.PropertyChanged -= DomainModelPropertyChanged;
-          StereographicProjection = value;
+          GTransObject = value;
           OnPropertyChanged(nameof(StereographicProjection));
           if (StereographicProjection != null)
             StereographicProjection.PropertyChanged += DomainModelPropertyChanged;
@@ -148,9 +148,10 @@ namespace GTransGUI.ViewModel
 
     private void SelectEllipsoid()
     {
-      // A cancelled selection can return null, which clears the current ellipsoid through the
-      // setter.
-      EllipsoidViewModel = UserSelect.SelectEllipsoid(ViewModelService, true);
+      // A cancelled selection can return null, in which case the current ellipsoid is kept.
+      var selectedEllipsoidViewModel = UserSelect.SelectEllipsoid(ViewModelService, true);
+      if (selectedEllipsoidViewModel != null)
+        EllipsoidViewModel = selectedEllipsoidViewModel;
       if (EllipsoidViewModel != null)
         Ellipsoid = EllipsoidViewModel.Ellipsoid;
     }
