@@ -31,12 +31,12 @@ namespace GTransGUI.ViewModel
       }
       set
       {
-        // The setter assigns the property itself rather than a field, so it is recursive.
+        // The setter stores the value in the underlying object that the getter reads.
         if (Transformation3DSimilarity != value)
         {
           if (Transformation3DSimilarity != null)
             Transformation3DSimilarity.PropertyChanged -= DomainModelPropertyChanged;
-          Transformation3DSimilarity = value;
+          GTransObject = value;
           OnPropertyChanged(nameof(Transformation3DSimilarity));
           if (Transformation3DSimilarity != null)
             Transformation3DSimilarity.PropertyChanged += DomainModelPropertyChanged;
