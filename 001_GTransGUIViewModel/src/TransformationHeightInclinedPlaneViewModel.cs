@@ -58,9 +58,8 @@ namespace GTransGUI.ViewModel
                         this.TransformationHeightInclinedPlane.PropertyChanged -= this.DomainModelPropertyChanged;
                     }
 
-                    // Assigns through this same property rather than a field, so this line
-                    // re-enters the setter.
-                    this.TransformationHeightInclinedPlane = value;
+                    // Stores the value in the underlying object that the getter reads.
+                    this.GTransObject = value;
                     this.OnPropertyChanged("TransformationHeightInclinedPlane");
 
                     if (this.TransformationHeightInclinedPlane != null)
