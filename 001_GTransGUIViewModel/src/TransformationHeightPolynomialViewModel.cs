@@ -63,9 +63,8 @@ namespace GTransGUI.ViewModel
                         this.TransformationHeightPolynomial.PropertyChanged -= this.DomainModelPropertyChanged;
                     }
 
-                    // Assigns through this same property rather than a field, so this line
-                    // re-enters the setter.
-                    this.TransformationHeightPolynomial = value;
+                    // Stores the value in the underlying object that the getter reads.
+                    this.GTransObject = value;
                     this.OnPropertyChanged("TransformationHeightPolynomial");
 
                     if (this.TransformationHeightPolynomial != null)
