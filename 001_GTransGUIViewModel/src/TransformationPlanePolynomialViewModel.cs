@@ -91,9 +91,8 @@ namespace GTransGUI.ViewModel
                         this.TransformationPlanePolynomial.PropertyChanged -= this.DomainModelPropertyChanged;
                     }
 
-                    // Assigns through this same property rather than a field, so this line
-                    // re-enters the setter.
-                    this.TransformationPlanePolynomial = value;
+                    // Stores the value in the underlying object that the getter reads.
+                    this.GTransObject = value;
                     this.OnPropertyChanged("TransformationPlanePolynomial");
 
                     if (this.TransformationPlanePolynomial != null)
