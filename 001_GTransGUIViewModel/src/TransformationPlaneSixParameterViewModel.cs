@@ -132,7 +132,7 @@ namespace GTransGUI.ViewModel
                         this.TransformationPlaneSixParameter.PropertyChanged -= this.DomainModelPropertyChanged;
                     }
 
-                    this.TransformationPlaneSixParameter = value;
+                    this.GTransObject = value;
                     this.OnPropertyChanged("TransformationPlaneSixParameter");
 
                     if (this.TransformationPlaneSixParameter != null)
@@ -248,6 +248,7 @@ namespace GTransGUI.ViewModel
                     this.TransformationPlaneSixParameter.Values = values;
 
                     Refresh();
+                    StringsChanged();
 
                     switch (this.SixParameterType)
                     {
@@ -339,20 +340,19 @@ namespace GTransGUI.ViewModel
                     _scaleY = 1.0;
                     _translationX = values[4];
                     _translationY = values[5];
-                    // Asin only returns angles from -90 to 90 degrees. A rotation of 120 degrees
-                    // shows as 60.
-                    _rotation = (Math.Asin(values[2]) * rad2gon);
+                    // Atan2 keeps the quadrant, so the full range of rotations is recovered.
+                    _rotation = (Math.Atan2(values[2], values[0]) * rad2gon);
                     _affinity = 0.0;
                     break;
 
                 case SixParameterTypeEnum.Helmert:
                     _translationX = values[4];
                     _translationY = values[5];
-                    // Atan2 keeps the quadrant. The scale is recovered by dividing by the cosine,
-                    // which gives infinity or NaN when the rotation is ±90 degrees. Example:
+                    // Atan2 keeps the quadrant. The scale is the length of the column
+                    // (values[0], values[2]). Example:
                     // values[0] = 0, values[2] = 2 gives a rotation of 90 degrees.
                     double rotValue = Math.Atan2(values[2], values[0]);
-                    double sx = values[0] / Math.Cos(rotValue);
+                    double sx = Math.Sqrt(values[0] * values[0] + values[2] * values[2]);
                     _rotation = rotValue * rad2gon;
                     _affinity = 0.0;
                     _scaleX = sx;
@@ -363,13 +363,13 @@ namespace GTransGUI.ViewModel
                     _translationX = values[4];
                     _translationY = values[5];
                     double rotX = Math.Atan2(values[2], values[0]);
-                    _scaleX = values[0] / Math.Cos(rotX);
+                    _scaleX = Math.Sqrt(values[0] * values[0] + values[2] * values[2]);
                     // The y-axis angle is taken from the column (-values[1], values[3]). Affinity
                     // is the y-axis angle minus the x-axis angle, so Apply recomputes the y-axis
                     // angle as Rotation + Affinity.
                     double rotY = Math.Atan2(-values[1], values[3]);
                     double affinity = rotY - rotX;
-                    _scaleY = values[3] / Math.Cos(rotY);
+                    _scaleY = Math.Sqrt(values[1] * values[1] + values[3] * values[3]);
                     _rotation = rotX * rad2gon;
                     _affinity = affinity * rad2gon;
                     break;
