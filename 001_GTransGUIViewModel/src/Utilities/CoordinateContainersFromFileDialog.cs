@@ -94,6 +94,7 @@ namespace GTransGUI.ViewModel.Utilities
 
                     foreach (var fileName in filenames)
                     {
+                        System.IO.Directory.SetCurrentDirectory(directory);
                         var file = new System.IO.FileInfo(fileName);
                         CoordinateContainer[] coordinateContainers = null;
 
@@ -124,11 +125,14 @@ namespace GTransGUI.ViewModel.Utilities
                         }
                         else if (file.Extension != ".gpkg" && file.Extension != ".shp")
                         {
-                            var coordinatesImportPlugin = coordinatesImportPlugins.Where(p => "." + p.Extension == file.Extension).FirstOrDefault();
+                            var coordinatesImportPlugin = coordinatesImportPlugins?.Where(p => "." + p.Extension == file.Extension).FirstOrDefault();
 
-                            var CoordinatesFromFileArgs = new LuaPluginImportUserInfo();
+                            if (coordinatesImportPlugin != null)
+                            {
+                                var CoordinatesFromFileArgs = new LuaPluginImportUserInfo();
 
-                            coordinateContainers = luaHelper.RunCoordinatesImportPlugin(coordinatesImportPlugin, CoordinatesFromFileArgs);
+                                coordinateContainers = luaHelper.RunCoordinatesImportPlugin(coordinatesImportPlugin, CoordinatesFromFileArgs);
+                            }
                         }
 
                         // These settings are saved once per file, so the last file processed wins.
