@@ -90,9 +90,9 @@ namespace GTransGUI.ViewModel.Utilities
                     filenameRoot = filenameRoot.Substring(0, filenameRoot.Length - match.Value.Length);
                 }
 
-                // Only the first "(n)" in each matched path is read. For example, with "a(1).txt"
+                // Only the first "(n)" in each matched file name is read. For example, with "a(1).txt"
                 // and "a(3).txt" present, the result is "a(4).txt".
-                var occurences = System.IO.Directory.GetFiles(path, filenameRoot + "(*)" + outputFile.Extension).Where(p => regex.IsMatch(p)).Select(p => regex.Match(p).Value);
+                var occurences = System.IO.Directory.GetFiles(path, filenameRoot + "(*)" + outputFile.Extension).Select(p => System.IO.Path.GetFileName(p)).Where(p => regex.IsMatch(p)).Select(p => regex.Match(p).Value);
 
                 var maxNumber = 0;
                 foreach (var matchValue in occurences)
