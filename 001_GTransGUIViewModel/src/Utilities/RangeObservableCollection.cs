@@ -15,15 +15,22 @@ namespace GTransGUI.ViewModel.Utilities
         private bool _suppressNotification = false;
 
         /// <summary>
-        /// This shadows the base event, so handlers attached here are raised only by
-        /// OnCollectionChangedMultiItem.
+        /// This overrides the base event, so handlers attached here are raised by
+        /// OnCollectionChanged and OnCollectionChangedMultiItem.
         /// </summary>
         public override event NotifyCollectionChangedEventHandler CollectionChanged;
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
             if (!_suppressNotification)
-                base.OnCollectionChanged(e);
+            {
+                NotifyCollectionChangedEventHandler evt = CollectionChanged;
+                if (evt != null)
+                    using (BlockReentrancy())
+                    {
+                        evt(this, e);
+                    }
+            }
         }
 
         protected virtual void OnCollectionChangedMultiItem(NotifyCollectionChangedEventArgs e)
@@ -49,13 +56,15 @@ namespace GTransGUI.ViewModel.Utilities
             // Per-item notifications are suppressed during the loop, and one event follows at the
             // end.
             _suppressNotification = true;
+            var added = new List<T>();
             foreach (T item in list)
             {
                 Add(item);
+                added.Add(item);
             }
             _suppressNotification = false;
-            // A list that does not implement IList gives null changed items.
-            var e = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, list as System.Collections.IList);
+            // The changed items are the ones collected during the loop.
+            var e = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, added);
             OnCollectionChangedMultiItem(e);
         }
 
@@ -65,12 +74,14 @@ namespace GTransGUI.ViewModel.Utilities
                 throw new ArgumentNullException("list");
 
             _suppressNotification = true;
+            var removed = new List<T>();
             foreach (T item in list)
             {
-                Remove(item);
+                if (Remove(item))
+                    removed.Add(item);
             }
             _suppressNotification = false;
-            var e = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, list as System.Collections.IList);
+            var e = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, removed);
             OnCollectionChangedMultiItem(e);
         }
     }
