@@ -156,7 +156,7 @@ namespace GTransGUI.ViewModel
         /// </summary>
         public override Mapsui.Layers.BaseLayer GetLayer(IGTServiceProvider serviceProvider)
         {
-            string[] vLayers = Layers;
+            string[] vLayers = Layers ?? new string[0];
             // The service is asked for images in EPSG:3006, and the provider continues when a
             // request fails. TimeOut is in milliseconds, so 20000 is 20 seconds.
             WmsProvider vTileSource = new WmsProvider(Url, null)
