@@ -216,13 +216,13 @@ namespace GTransGUI.ViewModel
 
                             var foo = Foo();
 
-                            if(foo.HasValue && foo.Value == true)
+                            if(foo.HasValue && foo.Value == true && gtransConversion != null)
                             {
                                 //using somewhat lengthy maneuver considering we are dealing with only one object - but same for CoordinateConversionChain -
 
                                 var tempForResfreshList = new List<string> { gtransConversion.Name } as IEnumerable<string>;
-                                // The retry can still return null, so gtransConversion.Name here
-                                // assumes the second load succeeded.
+                                // The retry can still return null, so the refresh only runs
+                                // when the second load succeeded.
                                 _serviceProvider.DatabaseHandler.RefreshChecksums(tempForResfreshList);
                             }
 
