@@ -26,12 +26,12 @@ namespace GTransGUI.ViewModel
       }
       set
       {
-        // The setter assigns the property itself rather than a field, so it is recursive.
+        // The setter stores the value in the underlying object that the getter reads.
         if (WebMercator != value)
         {
           if (WebMercator != null)
             WebMercator.PropertyChanged -= DomainModelPropertyChanged;
-          WebMercator = value;
+          GTransObject = value;
           OnPropertyChanged(nameof(WebMercator));
           if (WebMercator != null)
             WebMercator.PropertyChanged += DomainModelPropertyChanged;
