@@ -487,13 +487,15 @@ namespace GTransCLR
 				string[] array16 = array15;
 				coordinateContainer.Flags = (string[])array16.Clone();
 			}
-			// Unlike the arrays, the coordinate system and the previous-names array are cloned
-			// without a null check. Both must be set before DeepClone is called, or it throws
-			// NullReferenceException.
-			CoordinateSystem coordinateSystem = (CoordinateSystem)_inCoordinateSystem.Clone();
+			// Like the arrays, the coordinate system and the previous-names array are cloned
+			// only when set. A null value stays null in the copy.
+			CoordinateSystem coordinateSystem = _inCoordinateSystem != null ? (CoordinateSystem)_inCoordinateSystem.Clone() : null;
 			coordinateContainer._inCoordinateSystem = coordinateSystem;
 			string[] array17 = _previousCoordinateSystemNames;
-			coordinateContainer.PreviousCoordinateSystemNames = (string[])array17.Clone();
+			if (array17 != null)
+			{
+				coordinateContainer.PreviousCoordinateSystemNames = (string[])array17.Clone();
+			}
 			// Keeps this wrapper alive until all fields have been read.
 			GC.KeepAlive(this);
 			return coordinateContainer;
