@@ -35,7 +35,7 @@ namespace GTransGUI.ViewModel
                     // arriving here.
                     if (MercatorProjection != null)
                         MercatorProjection.PropertyChanged -= DomainModelPropertyChanged;
-                    MercatorProjection = value;
+                    GTransObject = value;
                     OnPropertyChanged(nameof(MercatorProjection), true);
                     if (MercatorProjection != null)
                         MercatorProjection.PropertyChanged += DomainModelPropertyChanged;

@@ -29,13 +29,12 @@ namespace GTransGUI.ViewModel {
             }
 
             set {
-                // The setter assigns the property itself, and the getter reads GTransObject, which
-                // has a private setter.
+                // The setter stores the value in the underlying object that the getter reads.
                 if (MgrsConversion != value) {
                     if (MgrsConversion != null) {
                         MgrsConversion.PropertyChanged -= DomainModelPropertyChanged;
                     }
-                    MgrsConversion = value;
+                    GTransObject = value;
                     OnPropertyChanged("MgrsConversion", true);
                     if (MgrsConversion != null) {
                         MgrsConversion.PropertyChanged += DomainModelPropertyChanged;
