@@ -80,7 +80,9 @@ namespace GTransGUI.ViewModel
 
         private void SelectEllipsoid()
         {
-            this.EllipsoidViewModel = UserSelect.SelectEllipsoid(this.ViewModelService, true);
+            var selectedEllipsoidViewModel = UserSelect.SelectEllipsoid(this.ViewModelService, true);
+            if (selectedEllipsoidViewModel != null)
+                this.EllipsoidViewModel = selectedEllipsoidViewModel;
         }
 
         public string EllipsoidName
@@ -107,8 +109,8 @@ namespace GTransGUI.ViewModel
                 if (_ellipsoidViewModel != value)
                 {
                     _ellipsoidViewModel = value;
-                    // The domain ellipsoid is updated first. A null value (a cancelled selection)
-                    // clears it, as in the other operators with an ellipsoid.
+                    // The domain ellipsoid is updated first. A null value clears it, as in the
+                    // other operators with an ellipsoid.
                     this.Ellipsoid = _ellipsoidViewModel?.Ellipsoid;
                     OnPropertyChanged("EllipsoidViewModel");
                     this.HasEllipsoidViewModel = value != null;

@@ -109,9 +109,10 @@ namespace GTransGUI.ViewModel
         }
         private void SelectEllipsoid()
         {
-            // A null result, such as a cancelled dialog, clears the current choice, because the
-            // setter passes null through to the model.
-            EllipsoidViewModel = UserSelect.SelectEllipsoid(ViewModelService, true);
+            // A null result, such as a cancelled dialog, keeps the current choice.
+            var selectedEllipsoidViewModel = UserSelect.SelectEllipsoid(ViewModelService, true);
+            if (selectedEllipsoidViewModel != null)
+                EllipsoidViewModel = selectedEllipsoidViewModel;
             if(EllipsoidViewModel != null)
                 Ellipsoid = EllipsoidViewModel.Ellipsoid;
         }

@@ -102,8 +102,10 @@ namespace GTransGUI.ViewModel
         }
         private void SelectEllipsoid()
         {
-            // If the dialog returns null, the existing selection is removed.
-            EllipsoidViewModel = UserSelect.SelectEllipsoid(ViewModelService, true);
+            // If the dialog returns null, the existing selection is kept.
+            var selectedEllipsoidViewModel = UserSelect.SelectEllipsoid(ViewModelService, true);
+            if (selectedEllipsoidViewModel != null)
+                EllipsoidViewModel = selectedEllipsoidViewModel;
             if(EllipsoidViewModel != null)
                 Ellipsoid = EllipsoidViewModel.Ellipsoid;
         }

@@ -103,8 +103,10 @@ namespace GTransGUI.ViewModel
         }
         private void SelectEllipsoid()
         {
-            // A null result from the dialog clears the current selection.
-            EllipsoidViewModel = UserSelect.SelectEllipsoid(ViewModelService, true);
+            // A null result from the dialog keeps the current selection.
+            var selectedEllipsoidViewModel = UserSelect.SelectEllipsoid(ViewModelService, true);
+            if (selectedEllipsoidViewModel != null)
+                EllipsoidViewModel = selectedEllipsoidViewModel;
             if(EllipsoidViewModel != null)
                 Ellipsoid = EllipsoidViewModel.Ellipsoid;
         }
