@@ -145,6 +145,7 @@ namespace GTransCLR
                 // and raises the event.
                 if (!ReferenceEquals(_coordinateReferenceSystem, value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _coordinateReferenceSystem = value;
                     updateName();
                     OnPropertyChanged("CoordinateReferenceSystem");
@@ -162,6 +163,7 @@ namespace GTransCLR
             {
                 if (!ReferenceEquals(_heightReferenceSystem, value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _heightReferenceSystem = value;
                     updateName();
                     OnPropertyChanged("HeightReferenceSystem");
@@ -179,6 +181,7 @@ namespace GTransCLR
             {
                 if (_coordinateName != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _coordinateName = value;
                     updateName();
                     OnPropertyChanged("CoordinateName");
@@ -196,6 +199,7 @@ namespace GTransCLR
             {
                 if (_heightName != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _heightName = value;
                     updateName();
                     OnPropertyChanged("HeightName");
@@ -266,6 +270,7 @@ namespace GTransCLR
             {
                 if (_wrapCoordinates != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _wrapCoordinates = value;
                     OnPropertyChanged("WrapCoordinates");
                 }
@@ -282,6 +287,7 @@ namespace GTransCLR
             {
                 if (_validators != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _validators = value;
                     OnPropertyChanged("Validators");
                 }

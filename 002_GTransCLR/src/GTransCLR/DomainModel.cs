@@ -44,6 +44,7 @@ namespace GTransCLR
 			{
 				if (_fromCoordinateSystem != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_fromCoordinateSystem = value;
 					OnPropertyChanged("FromCoordinateSystem");
 				}
@@ -60,6 +61,7 @@ namespace GTransCLR
 			{
 				if (_toCoordinateSystem != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_toCoordinateSystem = value;
 					OnPropertyChanged("ToCoordinateSystem");
 				}
@@ -123,6 +125,7 @@ namespace GTransCLR
 					}
 					else
 					{
+						if (IsLocked) throw new Exception("Can not modify a locked object!");
 						_cachedHeightConversion = value;
 						_coordinateConversion = null;
 						OnPropertyChanged("HeightConversion");
@@ -163,6 +166,7 @@ namespace GTransCLR
 			{
 				if (_fromValidators != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_fromValidators = value;
 					OnPropertyChanged("FromValidators");
 				}
@@ -179,6 +183,7 @@ namespace GTransCLR
 			{
 				if (_toValidators != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_toValidators = value;
 					OnPropertyChanged("ToValidators");
 				}
@@ -290,6 +295,7 @@ namespace GTransCLR
 			{
 				if(_ellipsoid != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_ellipsoid = value;
 					OnPropertyChanged("Ellipsoid");
 				}
@@ -306,6 +312,7 @@ namespace GTransCLR
 			{
 				if(_minimum != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_minimum = value;
 					OnPropertyChanged("Minimum");
 				}
@@ -322,6 +329,7 @@ namespace GTransCLR
 			{
 				if(_maximum != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_maximum = value;
 					OnPropertyChanged("Maximum");
 				}
@@ -338,6 +346,7 @@ namespace GTransCLR
 			{
 				if(_delta != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_delta = value;
 					OnPropertyChanged("Delta");
 				}
@@ -354,6 +363,7 @@ namespace GTransCLR
 			{
 				if(_dimension != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_dimension = value;
 					OnPropertyChanged("Dimension");
 				}
@@ -372,6 +382,7 @@ namespace GTransCLR
 				// notification.
 				if(!_interpolationMethod.Equals(value))
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_interpolationMethod = value;
 					OnPropertyChanged("InterpolationMethod");
 				}
@@ -388,6 +399,7 @@ namespace GTransCLR
 			{
 				if(!_coordinateType.Equals(value))
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_coordinateType = value;
 					OnPropertyChanged("CoordinateType");
 				}
@@ -404,6 +416,7 @@ namespace GTransCLR
 			{
 				if(_gridData != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_gridData = value;
 					OnPropertyChanged("GridData");
 				}

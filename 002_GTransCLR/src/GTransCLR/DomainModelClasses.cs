@@ -173,6 +173,7 @@ namespace GTransCLR
 				// contents still raises change notifications.
 				if (_coordString != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_coordString = value;
 					OnPropertyChanged("CoordString");
 				}
@@ -191,6 +192,7 @@ namespace GTransCLR
 				// depends only on whether the field is null.
 				if (_x != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_x = value;
 					OnPropertyChanged("X");
 					OnPropertyChanged("HasCoordinatesX");
@@ -208,6 +210,7 @@ namespace GTransCLR
 			{
 				if (_y != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_y = value;
 					OnPropertyChanged("Y");
 					OnPropertyChanged("HasCoordinatesY");
@@ -225,6 +228,7 @@ namespace GTransCLR
 			{
 				if (_z != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_z = value;
 					OnPropertyChanged("Z");
 					OnPropertyChanged("HasCoordinatesZ");
@@ -242,6 +246,7 @@ namespace GTransCLR
 			{
 				if (_tIn != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_tIn = value;
 					OnPropertyChanged("TIn");
 					OnPropertyChanged("HasCoordinatesTIn");
@@ -259,6 +264,7 @@ namespace GTransCLR
 			{
 				if (_tOut != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_tOut = value;
 					OnPropertyChanged("TOut");
 					OnPropertyChanged("HasCoordinatesTOut");
@@ -276,6 +282,7 @@ namespace GTransCLR
 			{
 				if (_id != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_id = value;
 					OnPropertyChanged("Ids");
 				}
@@ -292,6 +299,7 @@ namespace GTransCLR
 			{
 				if (_flag != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_flag = value;
 					OnPropertyChanged("Flags");
 				}
@@ -308,6 +316,7 @@ namespace GTransCLR
 			{
 				if (_source != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_source = value;
 					OnPropertyChanged("Source");
 				}
@@ -422,6 +431,7 @@ namespace GTransCLR
 			{
 				if (_previousCoordinateSystemNames != value)
 				{
+					if (IsLocked) throw new Exception("Can not modify a locked object!");
 					_previousCoordinateSystemNames = value;
 					OnPropertyChanged("PreviousCoordinateSystemNames");
 				}

@@ -1,3 +1,5 @@
+using System;
+
 namespace GTransCLR
 {
     /// <summary>
@@ -22,6 +24,7 @@ namespace GTransCLR
                 // Equals checks used in the operator classes.
                 if (this._minX != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._minX = value;
                     this.OnPropertyChanged("MinX");
                 }
@@ -38,6 +41,7 @@ namespace GTransCLR
             {
                 if (this._minY != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._minY = value;
                     this.OnPropertyChanged("MinY");
                 }
@@ -54,6 +58,7 @@ namespace GTransCLR
             {
                 if (this._maxX != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._maxX = value;
                     this.OnPropertyChanged("MaxX");
                 }
@@ -70,6 +75,7 @@ namespace GTransCLR
             {
                 if (this._maxY != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._maxY = value;
                     this.OnPropertyChanged("MaxY");
                 }

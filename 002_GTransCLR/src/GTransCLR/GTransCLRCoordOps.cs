@@ -52,6 +52,7 @@ namespace GTransCLR
                 // notifies, while assigning the same instance after editing it does not.
                 if (this._residualSurfaceHeightCoordinates != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._residualSurfaceHeightCoordinates = value;
                     this.OnPropertyChanged("ResidualSurfaceHeightCoordinates");
                 }
@@ -68,6 +69,7 @@ namespace GTransCLR
             {
                 if (this._residualSurfaceHeightTriangles != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._residualSurfaceHeightTriangles = value;
                     this.OnPropertyChanged("ResidualSurfaceHeightTriangles");
                 }
@@ -84,6 +86,7 @@ namespace GTransCLR
             {
                 if (this._residualSurfaceHeightHull != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._residualSurfaceHeightHull = value;
                     this.OnPropertyChanged("ResidualSurfaceHeightHull");
                 }
@@ -117,6 +120,7 @@ namespace GTransCLR
                 // depends on how Vector3 defines its operator.
                 if (this._normal != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._normal = value;
                     this.OnPropertyChanged("Normal");
                 }
@@ -135,6 +139,7 @@ namespace GTransCLR
                 // once. A plain != would notify every time.
                 if (!this._offset.Equals(value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._offset = value;
                     this.OnPropertyChanged("Offset");
                 }
@@ -155,6 +160,7 @@ namespace GTransCLR
             {
                 if (!this._inverseParam.Equals(value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._inverseParam = value;
                     this.OnPropertyChanged("InverseParam");
                 }
@@ -187,6 +193,7 @@ namespace GTransCLR
             {
                 if (this._translation != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._translation = value;
                     this.OnPropertyChanged("Translation");
                 }
@@ -205,6 +212,7 @@ namespace GTransCLR
                 // accepted here without any check.
                 if (!this._divisionConstant.Equals(value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._divisionConstant = value;
                     this.OnPropertyChanged("DivisionConstant");
                 }
@@ -221,6 +229,7 @@ namespace GTransCLR
             {
                 if (!this._degrees.Equals(value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._degrees = value;
                     this.OnPropertyChanged("Degrees");
                 }
@@ -239,6 +248,7 @@ namespace GTransCLR
                 // listeners.
                 if (this._coefficients != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._coefficients = value;
                     this.OnPropertyChanged("Coefficients");
                 }
@@ -275,6 +285,7 @@ namespace GTransCLR
                 // on the enum, but allocates.
                 if (!Enum.Equals(this._polynomType, value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._polynomType = value;
                     this.OnPropertyChanged("PolynomType");
                 }
@@ -291,6 +302,7 @@ namespace GTransCLR
             {
                 if (this._translation != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._translation = value;
                     this.OnPropertyChanged("Translation");
                 }
@@ -307,6 +319,7 @@ namespace GTransCLR
             {
                 if (!this._degrees.Equals(value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._degrees = value;
                     this.OnPropertyChanged("Degrees");
                 }
@@ -323,6 +336,7 @@ namespace GTransCLR
             {
                 if (!this._divisionConstant.Equals(value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._divisionConstant = value;
                     this.OnPropertyChanged("DivisionConstant");
                 }
@@ -340,6 +354,7 @@ namespace GTransCLR
                 // Nothing here ties the A and B array lengths to each other or to Degrees.
                 if (this._aCoefficients != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._aCoefficients = value;
                     this.OnPropertyChanged("ACoefficients");
                 }
@@ -356,6 +371,7 @@ namespace GTransCLR
             {
                 if (this._bCoefficients != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._bCoefficients = value;
                     this.OnPropertyChanged("BCoefficients");
                 }
@@ -397,6 +413,7 @@ namespace GTransCLR
             {
                 if (!Enum.Equals(this._sixParameterType, value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._sixParameterType = value;
                     this.OnPropertyChanged("SixParameterType");
                 }
@@ -413,6 +430,7 @@ namespace GTransCLR
             {
                 if (this._values != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._values = value;
                     this.OnPropertyChanged("Values");
                 }
@@ -431,6 +449,7 @@ namespace GTransCLR
             {
                 if (!this._inverseParam.Equals(value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._inverseParam = value;
                     this.OnPropertyChanged("InverseParam");
                 }
@@ -472,6 +491,7 @@ namespace GTransCLR
             {
                 if (this._localOrigo != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._localOrigo = value;
                     this.OnPropertyChanged("LocalOrigo");
                 }
@@ -488,6 +508,7 @@ namespace GTransCLR
             {
                 if (this._translation != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._translation = value;
                     this.OnPropertyChanged("Translation");
                 }
@@ -504,6 +525,7 @@ namespace GTransCLR
             {
                 if (this._rotation != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._rotation = value;
                     this.OnPropertyChanged("Rotation");
                 }
@@ -522,6 +544,7 @@ namespace GTransCLR
                 // notification.
                 if (!this._scale.Equals(value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._scale = value;
                     this.OnPropertyChanged("Scale");
                 }
@@ -540,6 +563,7 @@ namespace GTransCLR
             {
                 if (!this._inverseParam.Equals(value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._inverseParam = value;
                     this.OnPropertyChanged("InverseParam");
                 }
@@ -570,6 +594,7 @@ namespace GTransCLR
             {
                 if (!Enum.Equals(this._origo, value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._origo = value;
                     this.OnPropertyChanged("Origo");
                 }
@@ -587,6 +612,7 @@ namespace GTransCLR
                 // No range check: negative or very large precisions are stored as given.
                 if (!this._outputPrecision.Equals(value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._outputPrecision = value;
                     this.OnPropertyChanged("OutputPrecision");
                 }
@@ -622,6 +648,7 @@ namespace GTransCLR
             {
                 if (!Enum.Equals(this._origo, value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._origo = value;
                     this.OnPropertyChanged("Origo");
                 }
@@ -638,6 +665,7 @@ namespace GTransCLR
             {
                 if (!this._outputPrecision.Equals(value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._outputPrecision = value;
                     this.OnPropertyChanged("OutputPrecision");
                 }

@@ -29,6 +29,7 @@ namespace GTransCLR
                 // Changing between null and empty text does raise one.
                 if (this._luaCode != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._luaCode = value;
                     this.OnPropertyChanged("LuaCode");
                 }
@@ -72,6 +73,7 @@ namespace GTransCLR
                 // Going from null to 0.0 therefore notifies.
                 if (!this._forcedHeight.Equals(value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._forcedHeight = value;
                     this.OnPropertyChanged("ForcedHeight");
                 }
@@ -106,6 +108,7 @@ namespace GTransCLR
             {
                 if (this._projString != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._projString = value;
                     this.OnPropertyChanged("ProjString");
                 }
@@ -125,6 +128,7 @@ namespace GTransCLR
                 // Uses != where sibling classes use Equals. For bool the two give the same result.
                 if (this._inverseParam != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._inverseParam = value;
                     this.OnPropertyChanged("InverseParam");
                 }
@@ -143,6 +147,7 @@ namespace GTransCLR
             {
                 if (this._useFromEpoch != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._useFromEpoch = value;
                     this.OnPropertyChanged("UseFromEpoch");
                 }
@@ -161,6 +166,7 @@ namespace GTransCLR
             {
                 if (this._useToEpoch != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     this._useToEpoch = value;
                     this.OnPropertyChanged("UseToEpoch");
                 }

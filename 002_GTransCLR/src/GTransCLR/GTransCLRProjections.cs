@@ -1,3 +1,5 @@
+using System;
+
 namespace GTransCLR
 {
     /// <summary>
@@ -20,6 +22,7 @@ namespace GTransCLR
             {
                 if (_ellipsoid != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _ellipsoid = value;
                     OnPropertyChanged("Ellipsoid");
                 }
@@ -37,6 +40,7 @@ namespace GTransCLR
             {
                 if (_centralMeridian != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _centralMeridian = value;
                     OnPropertyChanged("CentralMeridian");
                 }
@@ -65,6 +69,7 @@ namespace GTransCLR
             {
                 if (_falseNorthing != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _falseNorthing = value;
                     OnPropertyChanged("FalseNorthing");
                 }
@@ -78,6 +83,7 @@ namespace GTransCLR
             {
                 if (_falseEasting != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _falseEasting = value;
                     OnPropertyChanged("FalseEasting");
                 }
@@ -94,6 +100,7 @@ namespace GTransCLR
             {
                 if (_scaleReductionFactor != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _scaleReductionFactor = value;
                     OnPropertyChanged("ScaleReductionFactor");
                 }
@@ -125,6 +132,7 @@ namespace GTransCLR
             {
                 if (_latitude != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _latitude = value;
                     OnPropertyChanged("Latitude");
                 }
@@ -141,6 +149,7 @@ namespace GTransCLR
             {
                 if (_standardParallel1 != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _standardParallel1 = value;
                     OnPropertyChanged("StandardParallel1");
                 }
@@ -157,6 +166,7 @@ namespace GTransCLR
             {
                 if (_standardParallel2 != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _standardParallel2 = value;
                     OnPropertyChanged("StandardParallel2");
                 }
@@ -187,6 +197,7 @@ namespace GTransCLR
             {
                 if (_standardParallel != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _standardParallel = value;
                     OnPropertyChanged("StandardParallel");
                 }
@@ -200,6 +211,7 @@ namespace GTransCLR
             {
                 if (!_scaleReductionFactor.Equals(value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _scaleReductionFactor = value;
                     OnPropertyChanged("ScaleReductionFactor");
                 }
@@ -241,6 +253,7 @@ namespace GTransCLR
             {
                 if (_projectionAspect != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _projectionAspect = value;
                     OnPropertyChanged("ProjectionAspect");
                 }
@@ -257,6 +270,7 @@ namespace GTransCLR
             {
                 if (_latitudeOfOrigin != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _latitudeOfOrigin = value;
                     OnPropertyChanged("LatitudeOfOrigin");
                 }
@@ -273,6 +287,7 @@ namespace GTransCLR
             {
                 if (_standardParallel != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _standardParallel = value;
                     OnPropertyChanged("StandardParallel");
                 }
@@ -286,6 +301,7 @@ namespace GTransCLR
             {
                 if (!_scaleReductionFactor.Equals(value))
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _scaleReductionFactor = value;
                     OnPropertyChanged("ScaleReductionFactor");
                 }
@@ -315,6 +331,7 @@ namespace GTransCLR
             {
                 if (_earthRadius != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _earthRadius = value;
                     OnPropertyChanged("EarthRadius");
                 }

@@ -1,3 +1,5 @@
+using System;
+
 namespace GTransCLR
 {
     /// <summary>
@@ -31,6 +33,7 @@ namespace GTransCLR
             {
                 if (_affineTransformation2D != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _affineTransformation2D = value;
                     OnPropertyChanged("AffineTransformation2D");
                 }
@@ -44,6 +47,7 @@ namespace GTransCLR
             {
                 if (_residualSurfacePlaneCoordinates != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _residualSurfacePlaneCoordinates = value;
                     OnPropertyChanged("ResidualSurfacePlaneCoordinates");
                 }
@@ -57,6 +61,7 @@ namespace GTransCLR
             {
                 if (_residualSurfacePlaneTriangles != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _residualSurfacePlaneTriangles = value;
                     OnPropertyChanged("ResidualSurfacePlaneTriangles");
                 }
@@ -73,6 +78,7 @@ namespace GTransCLR
             {
                 if (_residualSurfacePlaneHull != value)
                 {
+                    if (IsLocked) throw new Exception("Can not modify a locked object!");
                     _residualSurfacePlaneHull = value;
                     OnPropertyChanged("ResidualSurfacePlaneHull");
                 }
