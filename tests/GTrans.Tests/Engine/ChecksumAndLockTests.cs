@@ -59,6 +59,8 @@ namespace GTrans.Tests.Engine
             Assert.True(conversion.VerifyCheckum());
             Assert.Throws<Exception>(() => transformation.InverseParam = true);
             Assert.Throws<Exception>(() => conversion.Name = "other");
+            Assert.False(transformation.InverseParam);
+            Assert.NotEqual("other", conversion.Name);
 
             CoordinateConversion copy = conversion.DeepCopy(false);
             CoordinateConversion exact = conversion.DeepCopy(true);

@@ -2,6 +2,7 @@ using System.Linq;
 using GTransCLR;
 using GTransGUI.ViewModel;
 using GTransGUI.ViewModel.CommonControls;
+using GTransGUI.ViewModel.CoordinateConversionCreate;
 using Xunit;
 using static GTrans.Tests.Engine.TestSystems;
 
@@ -29,6 +30,45 @@ namespace GTrans.Tests.ViewModel
             Assert.Equal(AngleViewModel.AngleTypeEnum.Gon, mercatorVM.StandardParallelVM.AngleType);
             mercatorVM.StandardParallelVM.AngleType = AngleViewModel.AngleTypeEnum.Deg;
             Assert.Equal("10 Deg", mercator.StandardParallel);
+        }
+
+        /// <summary>
+        /// A six-parameter editor reads the rotation and scale of the stored matrix in every
+        /// quadrant: a half turn, and a quarter turn whose matrix has zeros on the diagonal.
+        /// </summary>
+        [Theory]
+        [InlineData(TransformationPlaneSixParameter.SixParameterTypeEnum.Unitary, -1, 0, 180, 1)]
+        [InlineData(TransformationPlaneSixParameter.SixParameterTypeEnum.Helmert, 0, 2, 90, 2)]
+        public void ASixParameterEditorShowsTheStoredRotationAndScale(TransformationPlaneSixParameter.SixParameterTypeEnum type, double cosine, double sine, double rotation, double scale)
+        {
+            using var services = new TestServices();
+            var transformation = SixParameter(cosine, -sine, sine, cosine, 0, 0);
+            transformation.SixParameterType = type;
+
+            var editor = new TransformationPlaneSixParameterViewModel(services.ViewModelService(isReadOnly: false), transformation);
+
+            Assert.Equal(rotation, editor.Rotation, 9);
+            Assert.Equal(scale, editor.ScaleX, 9);
+        }
+
+        /// <summary>
+        /// An operator added in the Create workspace while a step is selected goes right after
+        /// that step, and it is the one then selected.
+        /// </summary>
+        [Fact]
+        public void AnAddedOperatorFollowsTheSelectedStep()
+        {
+            using var services = new TestServices();
+            var viewModelService = services.ViewModelService(isReadOnly: false);
+            CoordinateSystem plane = NewSystem("plane", Coordinate.PlaneCoordinate, Height.UndefinedHeight, UnitName.Meter);
+            var conversionVM = (CoordinateConversionViewModel)GenerateViewModels.Apply(Conversion(plane, plane, SixParameter(1, 0, 0, 1, 5, 0), SixParameter(1, 0, 0, 1, 0, 5)), viewModelService);
+            var commands = new CoordinateOperatorCommands(viewModelService) { CoordinateConversionVM = conversionVM };
+            conversionVM.ChildOperators[0].IsSelected = true;
+
+            commands.AddCartesianConversionCommand.Execute(null);
+
+            Assert.IsType<CartesianConversion>(conversionVM.CoordinateConversion.CoordinateOperators[1]);
+            Assert.True(conversionVM.ChildOperators[1].IsSelected);
         }
 
         /// <summary>

@@ -70,6 +70,24 @@ namespace GTrans.Tests.ViewModel
         }
 
         /// <summary>
+        /// Matching by index pairs the used points in order and keeps every unused point: one
+        /// met by an unused to-point shares its row, and one left after the to-points gets its own.
+        /// </summary>
+        [Fact]
+        public void IndexMatchingKeepsEveryPoint()
+        {
+            using var services = new TestServices();
+            CoordinateSystem from = NewSystem("local", Coordinate.PlaneCoordinate, Height.UndefinedHeight, UnitName.Meter);
+            InputCoordinate[] fromPoints = new[] { true, false, false }.Select(used => new InputCoordinate(services, from) { X = 1, Y = 2, Used = used }).ToArray();
+            InputCoordinate[] toPoints = new[] { true, false }.Select(used => new InputCoordinate(services, from) { X = 1, Y = 2, Used = used }).ToArray();
+
+            MatchedCoordinate[] matched = CoordinateMatching.MatchIndex(fromPoints, toPoints);
+
+            Assert.Equal(fromPoints, matched.Select(match => match.FromCoordinate).Where(point => point != null));
+            Assert.Equal(toPoints, matched.Select(match => match.ToCoordinate).Where(point => point != null));
+        }
+
+        /// <summary>
         /// The estimated points are triangulated for the residual map, and the create- and
         /// export-conversion dialogs, given them, check the conversion name with whole messages.
         /// </summary>
