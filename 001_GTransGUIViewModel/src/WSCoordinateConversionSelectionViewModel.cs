@@ -167,7 +167,7 @@ namespace GTransGUI.ViewModel
         /// Asks the user whether to refresh checksums; returns null if the dialog closes without a
         /// choice.
         /// </summary>
-        bool? Foo()
+        bool? AskRefreshChecksums()
         {
             var vm = new GTransMessageBoxViewModel 
             { 
@@ -214,9 +214,9 @@ namespace GTransGUI.ViewModel
 
                             gtransConversion = _serviceProvider.DatabaseHandler.GetCoordinateConversion(ci, SelectedCoordinateConversion.Name);
 
-                            var foo = Foo();
+                            var refreshChecksums = AskRefreshChecksums();
 
-                            if(foo.HasValue && foo.Value == true && gtransConversion != null)
+                            if(refreshChecksums.HasValue && refreshChecksums.Value == true && gtransConversion != null)
                             {
                                 //using somewhat lengthy maneuver considering we are dealing with only one object - but same for CoordinateConversionChain -
 
@@ -254,9 +254,9 @@ namespace GTransGUI.ViewModel
                                 ci.IgnoreChecksums = true;
 
                                 gtransConversion = _serviceProvider.DatabaseHandler.GetConversionFromChain(ci, chain);
-                                var foo = Foo();
+                                var refreshChecksums = AskRefreshChecksums();
 
-                                if (foo.HasValue && foo.Value == true)
+                                if (refreshChecksums.HasValue && refreshChecksums.Value == true)
                                 {
                                     //using somewhat lengthy maneuver considering we are dealing with only one object - but same for CoordinateConversionChain -
                                     var tempForResfreshList = from c in chain.CoordinateConversions

@@ -140,11 +140,11 @@ namespace GTransGUI.ViewModel.CoordinateConversionSelection
                 // Chains are searched only when the filter finds nothing and both systems are set,
                 // so a partial selection never triggers a chain lookup.
                 var metaData = _databaseHandler.FindCoordinateConversionChains(FromCoordinateSystem.Name, ToCoordinateSystem.Name).Select(a => { return new ConversionMetaData(a); }).ToList();
-                var tmpTest = new ObservableCollection<ConversionMetaData>(metaData);
+                var chains = new ObservableCollection<ConversionMetaData>(metaData);
                 // _metaData is replaced with a copy that the filtered view does not observe, while
-                // the result view is built on tmpTest.
-                _metaData = new ObservableCollection<ConversionMetaData>(tmpTest);
-                ResultCoordinateConversions = CollectionViewSource.GetDefaultView(tmpTest);
+                // the result view is built on chains.
+                _metaData = new ObservableCollection<ConversionMetaData>(chains);
+                ResultCoordinateConversions = CollectionViewSource.GetDefaultView(chains);
             }
             else
             {

@@ -311,10 +311,10 @@ namespace GTransGUI.ViewModel.Dialogs
             CoordinateSystem bestMatch = null;
             foreach (CoordinateSystem system2 in allSystems)
             {
-                int temp = ConversionAndValidationUtilities.LevenshteinDistance(systemName, system2.Name, true);
-                if (temp < minDistance)
+                int distance = ConversionAndValidationUtilities.LevenshteinDistance(systemName, system2.Name, true);
+                if (distance < minDistance)
                 {
-                    minDistance = temp;
+                    minDistance = distance;
                     bestMatch = system2;
                 }
             }
