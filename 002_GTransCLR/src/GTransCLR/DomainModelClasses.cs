@@ -658,7 +658,7 @@ namespace GTransCLR
 		{
 			get
 			{
-				bool result = Module1.ckn(NativeConversionInformation.op_MemberSelection(_conversionInformation));
+				bool result = Module1.GetHasWarnings(NativeConversionInformation.op_MemberSelection(_conversionInformation));
 				// Keeps the wrapper, and with it the native handle, alive until the native call
 				// has returned.
 				GC.KeepAlive(this);
@@ -670,7 +670,7 @@ namespace GTransCLR
 		{
 			get
 			{
-				bool result = Module1.ckp(NativeConversionInformation.op_MemberSelection(_conversionInformation));
+				bool result = Module1.GetHasOperatorWarnings(NativeConversionInformation.op_MemberSelection(_conversionInformation));
 				GC.KeepAlive(this);
 				return result;
 			}
@@ -697,7 +697,7 @@ namespace GTransCLR
 		{
 			get
 			{
-				bool result = Module1.ckr(NativeConversionInformation.op_MemberSelection(_conversionInformation));
+				bool result = Module1.GetIgnoreChecksums(NativeConversionInformation.op_MemberSelection(_conversionInformation));
 				GC.KeepAlive(this);
 				return result;
 			}
@@ -707,7 +707,7 @@ namespace GTransCLR
 				// calls native code nor notifies.
 				if (IgnoreChecksums != value)
 				{
-					Module1.cks(NativeConversionInformation.op_MemberSelection(_conversionInformation), value);
+					Module1.SetIgnoreChecksums(NativeConversionInformation.op_MemberSelection(_conversionInformation), value);
 					string info = "IgnoreChecksums";
 					RaisePropertyChanged(this, new PropertyChangedEventArgs(info));
 				}

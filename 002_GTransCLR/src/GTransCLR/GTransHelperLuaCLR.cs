@@ -151,7 +151,7 @@ namespace GTransCLR
 
 		public unsafe void ClearLuaOutput()
 		{
-			Module1.bwi(AutoPointer.op_MemberSelection(_gtransLuaHelper));
+			Module1.ClearLuaOutput(AutoPointer.op_MemberSelection(_gtransLuaHelper));
 			GC.KeepAlive(this);
 		}
 
@@ -159,7 +159,7 @@ namespace GTransCLR
 		{
 			get
 			{
-				string result = Module1.bsg(Module1.bwj(AutoPointer.op_MemberSelection(_gtransLuaHelper)));
+				string result = Module1.GetBufferText(Module1.GetLatestLuaError(AutoPointer.op_MemberSelection(_gtransLuaHelper)));
 				GC.KeepAlive(this);
 				return result;
 			}
@@ -167,7 +167,7 @@ namespace GTransCLR
 
 		public unsafe void OpenExtendedLuaLibs()
 		{
-			Module1.bwk(AutoPointer.op_MemberSelection(_gtransLuaHelper));
+			Module1.OpenExtendedLibraries(AutoPointer.op_MemberSelection(_gtransLuaHelper));
 			GC.KeepAlive(this);
 		}
 
@@ -177,7 +177,7 @@ namespace GTransCLR
 		/// </summary>
 		public unsafe void unmanagedPrintCallback(std.NativeStringBuffer* str)
 		{
-			string text = Module1.bsg(str);
+			string text = Module1.GetBufferText(str);
 			_callback(text);
 			GC.KeepAlive(this);
 		}
@@ -186,7 +186,7 @@ namespace GTransCLR
 		{
 			get
 			{
-				string result = Module1.bsg(Module1.bwj(AutoPointer.op_PointerDereference(_gtransLuaHelper)));
+				string result = Module1.GetBufferText(Module1.GetLatestLuaError(AutoPointer.op_PointerDereference(_gtransLuaHelper)));
 				GC.KeepAlive(this);
 				return result;
 			}

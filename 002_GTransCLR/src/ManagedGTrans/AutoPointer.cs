@@ -7,7 +7,7 @@ namespace zalsatra
     /// </summary>
     public partial class AutoPointer
     {
-        private unsafe void cnx()
+        private unsafe void Release()
         {
             GTransLuaHelper.Destroy(_p);
             _p = null;

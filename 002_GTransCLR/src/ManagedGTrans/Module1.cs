@@ -11,7 +11,7 @@ internal partial class Module1
     /// <summary>
     /// HasWarnings of the engine-side conversion information.
     /// </summary>
-    internal static unsafe bool ckn(ConversionInformation* information)
+    internal static unsafe bool GetHasWarnings(ConversionInformation* information)
     {
         return information->Report.HasWarnings;
     }
@@ -19,7 +19,7 @@ internal partial class Module1
     /// <summary>
     /// HasOperatorWarnings of the engine-side conversion information.
     /// </summary>
-    internal static unsafe bool ckp(ConversionInformation* information)
+    internal static unsafe bool GetHasOperatorWarnings(ConversionInformation* information)
     {
         return information->Report.HasOperatorWarnings;
     }
@@ -27,7 +27,7 @@ internal partial class Module1
     /// <summary>
     /// Reads IgnoreChecksums of the engine-side conversion information.
     /// </summary>
-    internal static unsafe bool ckr(ConversionInformation* information)
+    internal static unsafe bool GetIgnoreChecksums(ConversionInformation* information)
     {
         return information->Report.IgnoreChecksums;
     }
@@ -35,7 +35,7 @@ internal partial class Module1
     /// <summary>
     /// Writes IgnoreChecksums of the engine-side conversion information.
     /// </summary>
-    internal static unsafe void cks(ConversionInformation* information, [MarshalAs(UnmanagedType.U1)] bool ignoreChecksums)
+    internal static unsafe void SetIgnoreChecksums(ConversionInformation* information, [MarshalAs(UnmanagedType.U1)] bool ignoreChecksums)
     {
         information->Report.IgnoreChecksums = ignoreChecksums;
     }
@@ -43,7 +43,7 @@ internal partial class Module1
     /// <summary>
     /// Clears the captured Lua output.
     /// </summary>
-    internal static unsafe void bwi(GTransLuaHelper* helper)
+    internal static unsafe void ClearLuaOutput(GTransLuaHelper* helper)
     {
         helper->Helper.ClearOutput();
     }
@@ -51,7 +51,7 @@ internal partial class Module1
     /// <summary>
     /// The latest Lua error message.
     /// </summary>
-    internal static unsafe std.NativeStringBuffer* bwj(GTransLuaHelper* helper)
+    internal static unsafe std.NativeStringBuffer* GetLatestLuaError(GTransLuaHelper* helper)
     {
         return &helper->LatestError;
     }
@@ -59,7 +59,7 @@ internal partial class Module1
     /// <summary>
     /// Adds the extension folder of the data path to the Lua package path.
     /// </summary>
-    internal static unsafe void bwk(GTransLuaHelper* helper)
+    internal static unsafe void OpenExtendedLibraries(GTransLuaHelper* helper)
     {
         helper->Helper.OpenExtendedLibraries();
     }
@@ -67,7 +67,7 @@ internal partial class Module1
     /// <summary>
     /// The text of a string buffer.
     /// </summary>
-    internal static unsafe string bsg(std.NativeStringBuffer* buffer)
+    internal static unsafe string GetBufferText(std.NativeStringBuffer* buffer)
     {
         return buffer->Text;
     }

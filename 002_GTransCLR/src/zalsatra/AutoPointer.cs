@@ -18,7 +18,7 @@ namespace zalsatra
 		[HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			cnx();
+			Release();
 		}
 
 		public void Dispose()
