@@ -447,64 +447,45 @@ namespace GTransCLR
 			CoordinateContainer coordinateContainer = new CoordinateContainer(_source);
 			coordinateContainer.Name = Name;
 			coordinateContainer.Description = Description;
-			int? epsg = Epsg;
-			coordinateContainer.Epsg = epsg;
-			string[] array = _coordString;
-			if (array != null)
+			coordinateContainer.Epsg = Epsg;
+			if (_coordString != null)
 			{
-				string[] array2 = array;
-				coordinateContainer.CoordString = (string[])array2.Clone();
+				coordinateContainer.CoordString = (string[])_coordString.Clone();
 			}
-			double[] array3 = _x;
-			if (array3 != null)
+			if (_x != null)
 			{
-				double[] array4 = array3;
-				coordinateContainer.X = (double[])array4.Clone();
+				coordinateContainer.X = (double[])_x.Clone();
 			}
-			double[] array5 = _y;
-			if (array5 != null)
+			if (_y != null)
 			{
-				double[] array6 = array5;
-				coordinateContainer.Y = (double[])array6.Clone();
+				coordinateContainer.Y = (double[])_y.Clone();
 			}
-			double[] array7 = _z;
-			if (array7 != null)
+			if (_z != null)
 			{
-				double[] array8 = array7;
-				coordinateContainer.Z = (double[])array8.Clone();
+				coordinateContainer.Z = (double[])_z.Clone();
 			}
-			double[] array9 = _tIn;
-			if (array9 != null)
+			if (_tIn != null)
 			{
-				double[] array10 = array9;
-				coordinateContainer.TIn = (double[])array10.Clone();
+				coordinateContainer.TIn = (double[])_tIn.Clone();
 			}
-			double[] array11 = _tOut;
-			if (array11 != null)
+			if (_tOut != null)
 			{
-				double[] array12 = array11;
-				coordinateContainer.TOut = (double[])array12.Clone();
+				coordinateContainer.TOut = (double[])_tOut.Clone();
 			}
-			string[] array13 = _id;
-			if (array13 != null)
+			if (_id != null)
 			{
-				string[] array14 = array13;
-				coordinateContainer.Ids = (string[])array14.Clone();
+				coordinateContainer.Ids = (string[])_id.Clone();
 			}
-			string[] array15 = _flag;
-			if (array15 != null)
+			if (_flag != null)
 			{
-				string[] array16 = array15;
-				coordinateContainer.Flags = (string[])array16.Clone();
+				coordinateContainer.Flags = (string[])_flag.Clone();
 			}
 			// Like the arrays, the coordinate system and the previous-names array are cloned
 			// only when set. A null value stays null in the copy.
-			CoordinateSystem coordinateSystem = _inCoordinateSystem != null ? (CoordinateSystem)_inCoordinateSystem.Clone() : null;
-			coordinateContainer._inCoordinateSystem = coordinateSystem;
-			string[] array17 = _previousCoordinateSystemNames;
-			if (array17 != null)
+			coordinateContainer._inCoordinateSystem = _inCoordinateSystem != null ? (CoordinateSystem)_inCoordinateSystem.Clone() : null;
+			if (_previousCoordinateSystemNames != null)
 			{
-				coordinateContainer.PreviousCoordinateSystemNames = (string[])array17.Clone();
+				coordinateContainer.PreviousCoordinateSystemNames = (string[])_previousCoordinateSystemNames.Clone();
 			}
 			// Keeps this wrapper alive until all fields have been read.
 			GC.KeepAlive(this);
