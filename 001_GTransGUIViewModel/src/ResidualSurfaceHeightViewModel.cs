@@ -14,8 +14,6 @@ namespace GTransGUI.ViewModel
 
     public ResidualSurfaceHeightViewModel(GTransViewModelService viewModelService, ResidualSurfaceHeight residualSurfaceHeight) : base(viewModelService, residualSurfaceHeight)
     {
-      // Reads the typed model once; the value itself is discarded.
-      var _ = ResidualSurfaceHeight;
       Initialize();
     }
 

@@ -14,8 +14,6 @@ namespace GTransGUI.ViewModel
 
     public ResidualSurfacePlaneViewModel(GTransViewModelService viewModelService, ResidualSurfacePlane residualSurfacePlane) : base(viewModelService, residualSurfacePlane)
     {
-      // Reads the typed model once; the value itself is discarded.
-      var _ = ResidualSurfacePlane;
       Initialize();
     }
 

@@ -18,8 +18,6 @@ namespace GTransGUI.ViewModel
 
     public Transformation3DSimilarityViewModel(GTransViewModelService viewModelService, Transformation3DSimilarity transformation3DSimilarity) : base(viewModelService, transformation3DSimilarity)
     {
-      // Reads the typed model once; the value itself is discarded.
-      var _ = Transformation3DSimilarity;
       Initialize();
     }
 

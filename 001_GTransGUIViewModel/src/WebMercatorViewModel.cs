@@ -13,8 +13,6 @@ namespace GTransGUI.ViewModel
 
     public WebMercatorViewModel(GTransViewModelService viewModelService, WebMercator webMercator) : base(viewModelService, webMercator)
     {
-      // Reads the typed model once; the value itself is discarded.
-      var _ = WebMercator;
       Initialize();
     }
 
