@@ -44,10 +44,10 @@ namespace GTransGUI.ViewModel.CoordinateConversionCreate
         {
             var children = CoordinateConversionVM.ChildOperators;
             CoordinateOperatorViewModel selectedOperator = null;
-            // Model index = child index + 1, since model slot 0 holds the frame of reference
-            // operator with no child entry. If the second child (index 1) is selected, the loop
-            // stops with insertIndex 2. That puts the new operator right after the selected one.
-            int insertIndex = 1; // One space for the frame of reference operator.
+            // The children mirror the model's operators one to one. insertIndex ends one past the
+            // selected child: if the second child (index 1) is selected, the loop stops with
+            // insertIndex 2. That puts the new operator right after the selected one.
+            int insertIndex = 1; // One past the selected child.
             foreach (var childOperator in children)
             {
                 if (childOperator.IsSelected)
@@ -61,8 +61,8 @@ namespace GTransGUI.ViewModel.CoordinateConversionCreate
             {
                 CoordinateConversionVM.CoordinateConversion.CoordinateOperators.Insert(
                     insertIndex, coordinateOperator);
-                // This read assumes ChildOperators has been updated by the model insert. Here
-                // insertIndex is used as a child index, not a model index.
+                // This read assumes ChildOperators has been updated by the model insert, so the
+                // new operator's view model is at the same index.
                 CoordinateConversionVM.ChildOperators[insertIndex].IsSelected = true;
                 CoordinateConversionVM.ChildOperators[insertIndex].IsExpanded = true;
             }
