@@ -16,31 +16,16 @@ namespace GTransCLR
 		/// </summary>
 		public void SetCoordinate(Vector3<double> c)
 		{
-			double[] zs = new double[1];
-			double num = c.X;
-			zs[0] = num;
-			_x = zs;
-			double[] ys = new double[1];
-			double num2 = c.Y;
-			ys[0] = num2;
-			_y = ys;
-			double[] zs2 = new double[1];
-			double num3 = c.Z;
-			zs2[0] = num3;
-			_z = zs2;
+			_x = new double[] { c.X };
+			_y = new double[] { c.Y };
+			_z = new double[] { c.Z };
 		}
 
 		public void SetCoordinate(double x, double y, double z)
 		{
-			double[] zs = new double[1];
-			zs[0] = x;
-			_x = zs;
-			double[] ys = new double[1];
-			ys[0] = y;
-			_y = ys;
-			double[] zs2 = new double[1];
-			zs2[0] = z;
-			_z = zs2;
+			_x = new double[] { x };
+			_y = new double[] { y };
+			_z = new double[] { z };
 		}
 
 		/// <summary>
@@ -49,14 +34,8 @@ namespace GTransCLR
 		/// </summary>
 		public void SetCoordinate(Vector2<double> c)
 		{
-			double[] ys = new double[1];
-			double num = c.X;
-			ys[0] = num;
-			_x = ys;
-			double[] zs = new double[1];
-			double num2 = c.Y;
-			zs[0] = num2;
-			_y = zs;
+			_x = new double[] { c.X };
+			_y = new double[] { c.Y };
 			_z = null;
 		}
 
@@ -65,12 +44,8 @@ namespace GTransCLR
 		/// </summary>
 		public void SetCoordinate(double x, double y)
 		{
-			double[] ys = new double[1];
-			ys[0] = x;
-			_x = ys;
-			double[] zs = new double[1];
-			zs[0] = y;
-			_y = zs;
+			_x = new double[] { x };
+			_y = new double[] { y };
 			_z = null;
 		}
 
@@ -80,12 +55,8 @@ namespace GTransCLR
 		/// </summary>
 		public void SetCoordinate(string coordString, double z)
 		{
-			string[] strings = new string[1];
-			strings[0] = coordString;
-			_coordString = strings;
-			double[] zs = new double[1];
-			zs[0] = z;
-			_z = zs;
+			_coordString = new string[] { coordString };
+			_z = new double[] { z };
 		}
 
 		/// <summary>
@@ -93,9 +64,7 @@ namespace GTransCLR
 		/// </summary>
 		public void SetCoordinate(string coordString)
 		{
-			string[] strings = new string[1];
-			strings[0] = coordString;
-			_coordString = strings;
+			_coordString = new string[] { coordString };
 		}
 
 		/// <summary>
