@@ -240,7 +240,7 @@ namespace GTransCLR
         /// This compares by reference, so an equal but different Ellipsoid instance counts as a
         /// change.
         /// </summary>
-        public Ellipsoid Ellipsoid { get => _ellipsoid; set { if ((object)_ellipsoid != (object)value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _ellipsoid = value; OnPropertyChanged("Ellipsoid"); } } }
+        public Ellipsoid Ellipsoid { get => _ellipsoid; set { if (_ellipsoid != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _ellipsoid = value; OnPropertyChanged("Ellipsoid"); } } }
 
         public bool StaticReferenceSystem
         {
