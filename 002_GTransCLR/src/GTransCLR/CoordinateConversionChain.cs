@@ -1,5 +1,3 @@
-using System;
-
 namespace GTransCLR
 {
     /// <summary>
@@ -27,13 +25,13 @@ namespace GTransCLR
         public CoordinateSystem FromCoordinateSystem
         {
             get { return _fromCoordinateSystem; }
-            set { if (_fromCoordinateSystem != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _fromCoordinateSystem = value; OnPropertyChanged("FromCoordinateSystem"); } }
+            set { if (_fromCoordinateSystem != value) { ThrowIfLocked(); _fromCoordinateSystem = value; OnPropertyChanged("FromCoordinateSystem"); } }
         }
 
         public CoordinateSystem ToCoordinateSystem
         {
             get { return _toCoordinateSystem; }
-            set { if (_toCoordinateSystem != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _toCoordinateSystem = value; OnPropertyChanged("ToCoordinateSystem"); } }
+            set { if (_toCoordinateSystem != value) { ThrowIfLocked(); _toCoordinateSystem = value; OnPropertyChanged("ToCoordinateSystem"); } }
         }
 
         /// <summary>
@@ -42,25 +40,25 @@ namespace GTransCLR
         public CoordinateOperatorMetaData[] CoordinateConversions
         {
             get { return _coordinateConversions; }
-            set { if (_coordinateConversions != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _coordinateConversions = value; OnPropertyChanged("CoordinateConversions"); } }
+            set { if (_coordinateConversions != value) { ThrowIfLocked(); _coordinateConversions = value; OnPropertyChanged("CoordinateConversions"); } }
         }
 
         public CoordinateConversion OriginalConversion
         {
             get { return _originalConversion; }
-            set { if (_originalConversion != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _originalConversion = value; OnPropertyChanged("OriginalConversion"); } }
+            set { if (_originalConversion != value) { ThrowIfLocked(); _originalConversion = value; OnPropertyChanged("OriginalConversion"); } }
         }
 
         public CoordinateConversionChain InsertedFrontHeightConversion
         {
             get { return _insertedFrontHeightConversion; }
-            set { if (_insertedFrontHeightConversion != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _insertedFrontHeightConversion = value; OnPropertyChanged("InsertedFrontHeightConversion"); } }
+            set { if (_insertedFrontHeightConversion != value) { ThrowIfLocked(); _insertedFrontHeightConversion = value; OnPropertyChanged("InsertedFrontHeightConversion"); } }
         }
 
         public CoordinateConversionChain InsertedBackHeightConversion
         {
             get { return _insertedBackHeightConversion; }
-            set { if (_insertedBackHeightConversion != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _insertedBackHeightConversion = value; OnPropertyChanged("InsertedBackHeightConversion"); } }
+            set { if (_insertedBackHeightConversion != value) { ThrowIfLocked(); _insertedBackHeightConversion = value; OnPropertyChanged("InsertedBackHeightConversion"); } }
         }
 
         /// <summary>
@@ -70,19 +68,19 @@ namespace GTransCLR
         public int InsertedFrontHeightConversionPosition
         {
             get { return _insertedFrontHeightConversionPosition; }
-            set { if (_insertedFrontHeightConversionPosition != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _insertedFrontHeightConversionPosition = value; OnPropertyChanged("InsertedFrontHeightConversionPosition"); } }
+            set { if (_insertedFrontHeightConversionPosition != value) { ThrowIfLocked(); _insertedFrontHeightConversionPosition = value; OnPropertyChanged("InsertedFrontHeightConversionPosition"); } }
         }
 
         public int InsertedBackHeightConversionPosition
         {
             get { return _insertedBackHeightConversionPosition; }
-            set { if (_insertedBackHeightConversionPosition != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _insertedBackHeightConversionPosition = value; OnPropertyChanged("InsertedBackHeightConversionPosition"); } }
+            set { if (_insertedBackHeightConversionPosition != value) { ThrowIfLocked(); _insertedBackHeightConversionPosition = value; OnPropertyChanged("InsertedBackHeightConversionPosition"); } }
         }
 
         public double Weight
         {
             get { return _weight; }
-            set { if (_weight != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _weight = value; OnPropertyChanged("Weight"); } }
+            set { if (_weight != value) { ThrowIfLocked(); _weight = value; OnPropertyChanged("Weight"); } }
         }
     }
 
@@ -111,25 +109,25 @@ namespace GTransCLR
         public CoordinateSystem FromCoordinateSystem
         {
             get { return _fromCoordinateSystem; }
-            set { if (_fromCoordinateSystem != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _fromCoordinateSystem = value; OnPropertyChanged("FromCoordinateSystem"); } }
+            set { if (_fromCoordinateSystem != value) { ThrowIfLocked(); _fromCoordinateSystem = value; OnPropertyChanged("FromCoordinateSystem"); } }
         }
 
         public CoordinateSystem ToCoordinateSystem
         {
             get { return _toCoordinateSystem; }
-            set { if (_toCoordinateSystem != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _toCoordinateSystem = value; OnPropertyChanged("ToCoordinateSystem"); } }
+            set { if (_toCoordinateSystem != value) { ThrowIfLocked(); _toCoordinateSystem = value; OnPropertyChanged("ToCoordinateSystem"); } }
         }
 
         public bool IsHeightConversion
         {
             get { return _isHeightConversion; }
-            set { if (_isHeightConversion != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _isHeightConversion = value; OnPropertyChanged("IsHeightConversion"); } }
+            set { if (_isHeightConversion != value) { ThrowIfLocked(); _isHeightConversion = value; OnPropertyChanged("IsHeightConversion"); } }
         }
 
         public CoordinateOperator[] CoordinateOperators
         {
             get { return _coordinateOperators; }
-            set { if (_coordinateOperators != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _coordinateOperators = value; OnPropertyChanged("CoordinateOperators"); } }
+            set { if (_coordinateOperators != value) { ThrowIfLocked(); _coordinateOperators = value; OnPropertyChanged("CoordinateOperators"); } }
         }
 
         /// <summary>

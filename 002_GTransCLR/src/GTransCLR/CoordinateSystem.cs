@@ -145,7 +145,7 @@ namespace GTransCLR
                 // and raises the event.
                 if (!ReferenceEquals(_coordinateReferenceSystem, value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _coordinateReferenceSystem = value;
                     updateName();
                     OnPropertyChanged("CoordinateReferenceSystem");
@@ -163,7 +163,7 @@ namespace GTransCLR
             {
                 if (!ReferenceEquals(_heightReferenceSystem, value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _heightReferenceSystem = value;
                     updateName();
                     OnPropertyChanged("HeightReferenceSystem");
@@ -181,7 +181,7 @@ namespace GTransCLR
             {
                 if (_coordinateName != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _coordinateName = value;
                     updateName();
                     OnPropertyChanged("CoordinateName");
@@ -199,7 +199,7 @@ namespace GTransCLR
             {
                 if (_heightName != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _heightName = value;
                     updateName();
                     OnPropertyChanged("HeightName");
@@ -270,7 +270,7 @@ namespace GTransCLR
             {
                 if (_wrapCoordinates != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _wrapCoordinates = value;
                     OnPropertyChanged("WrapCoordinates");
                 }
@@ -287,7 +287,7 @@ namespace GTransCLR
             {
                 if (_validators != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _validators = value;
                     OnPropertyChanged("Validators");
                 }

@@ -44,7 +44,7 @@ namespace GTransCLR
 			{
 				if (_fromCoordinateSystem != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_fromCoordinateSystem = value;
 					OnPropertyChanged("FromCoordinateSystem");
 				}
@@ -61,7 +61,7 @@ namespace GTransCLR
 			{
 				if (_toCoordinateSystem != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_toCoordinateSystem = value;
 					OnPropertyChanged("ToCoordinateSystem");
 				}
@@ -125,7 +125,7 @@ namespace GTransCLR
 					}
 					else
 					{
-						if (IsLocked) throw new Exception("Can not modify a locked object!");
+						ThrowIfLocked();
 						_cachedHeightConversion = value;
 						_coordinateConversion = null;
 						OnPropertyChanged("HeightConversion");
@@ -166,7 +166,7 @@ namespace GTransCLR
 			{
 				if (_fromValidators != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_fromValidators = value;
 					OnPropertyChanged("FromValidators");
 				}
@@ -183,7 +183,7 @@ namespace GTransCLR
 			{
 				if (_toValidators != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_toValidators = value;
 					OnPropertyChanged("ToValidators");
 				}
@@ -295,7 +295,7 @@ namespace GTransCLR
 			{
 				if(_ellipsoid != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_ellipsoid = value;
 					OnPropertyChanged("Ellipsoid");
 				}
@@ -312,7 +312,7 @@ namespace GTransCLR
 			{
 				if(_minimum != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_minimum = value;
 					OnPropertyChanged("Minimum");
 				}
@@ -329,7 +329,7 @@ namespace GTransCLR
 			{
 				if(_maximum != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_maximum = value;
 					OnPropertyChanged("Maximum");
 				}
@@ -346,7 +346,7 @@ namespace GTransCLR
 			{
 				if(_delta != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_delta = value;
 					OnPropertyChanged("Delta");
 				}
@@ -363,7 +363,7 @@ namespace GTransCLR
 			{
 				if(_dimension != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_dimension = value;
 					OnPropertyChanged("Dimension");
 				}
@@ -382,7 +382,7 @@ namespace GTransCLR
 				// notification.
 				if(!_interpolationMethod.Equals(value))
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_interpolationMethod = value;
 					OnPropertyChanged("InterpolationMethod");
 				}
@@ -399,7 +399,7 @@ namespace GTransCLR
 			{
 				if(!_coordinateType.Equals(value))
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_coordinateType = value;
 					OnPropertyChanged("CoordinateType");
 				}
@@ -416,7 +416,7 @@ namespace GTransCLR
 			{
 				if(_gridData != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_gridData = value;
 					OnPropertyChanged("GridData");
 				}

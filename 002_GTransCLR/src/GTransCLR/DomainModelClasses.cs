@@ -142,7 +142,7 @@ namespace GTransCLR
 				// contents still raises change notifications.
 				if (_coordString != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_coordString = value;
 					OnPropertyChanged("CoordString");
 				}
@@ -161,7 +161,7 @@ namespace GTransCLR
 				// depends only on whether the field is null.
 				if (_x != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_x = value;
 					OnPropertyChanged("X");
 					OnPropertyChanged("HasCoordinatesX");
@@ -179,7 +179,7 @@ namespace GTransCLR
 			{
 				if (_y != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_y = value;
 					OnPropertyChanged("Y");
 					OnPropertyChanged("HasCoordinatesY");
@@ -197,7 +197,7 @@ namespace GTransCLR
 			{
 				if (_z != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_z = value;
 					OnPropertyChanged("Z");
 					OnPropertyChanged("HasCoordinatesZ");
@@ -215,7 +215,7 @@ namespace GTransCLR
 			{
 				if (_tIn != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_tIn = value;
 					OnPropertyChanged("TIn");
 					OnPropertyChanged("HasCoordinatesTIn");
@@ -233,7 +233,7 @@ namespace GTransCLR
 			{
 				if (_tOut != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_tOut = value;
 					OnPropertyChanged("TOut");
 					OnPropertyChanged("HasCoordinatesTOut");
@@ -251,7 +251,7 @@ namespace GTransCLR
 			{
 				if (_id != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_id = value;
 					OnPropertyChanged("Ids");
 				}
@@ -268,7 +268,7 @@ namespace GTransCLR
 			{
 				if (_flag != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_flag = value;
 					OnPropertyChanged("Flags");
 				}
@@ -285,7 +285,7 @@ namespace GTransCLR
 			{
 				if (_source != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_source = value;
 					OnPropertyChanged("Source");
 				}
@@ -400,7 +400,7 @@ namespace GTransCLR
 			{
 				if (_previousCoordinateSystemNames != value)
 				{
-					if (IsLocked) throw new Exception("Can not modify a locked object!");
+					ThrowIfLocked();
 					_previousCoordinateSystemNames = value;
 					OnPropertyChanged("PreviousCoordinateSystemNames");
 				}

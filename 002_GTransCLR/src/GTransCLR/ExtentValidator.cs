@@ -1,5 +1,3 @@
-using System;
-
 namespace GTransCLR
 {
     /// <summary>
@@ -24,7 +22,7 @@ namespace GTransCLR
                 // Equals checks used in the operator classes.
                 if (this._minX != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._minX = value;
                     this.OnPropertyChanged("MinX");
                 }
@@ -41,7 +39,7 @@ namespace GTransCLR
             {
                 if (this._minY != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._minY = value;
                     this.OnPropertyChanged("MinY");
                 }
@@ -58,7 +56,7 @@ namespace GTransCLR
             {
                 if (this._maxX != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._maxX = value;
                     this.OnPropertyChanged("MaxX");
                 }
@@ -75,7 +73,7 @@ namespace GTransCLR
             {
                 if (this._maxY != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._maxY = value;
                     this.OnPropertyChanged("MaxY");
                 }

@@ -95,13 +95,13 @@ namespace GTransCLR
         /// Each setter raises a change only when the value really differs, so assigning the same
         /// value to a locked object does not throw.
         /// </summary>
-        public string Name { get => _name; set { if (_name != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _name = value; OnPropertyChanged("Name"); } } }
+        public string Name { get => _name; set { if (_name != value) { ThrowIfLocked(); _name = value; OnPropertyChanged("Name"); } } }
 
-        public string Description { get => _decription; set { if (_decription != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _decription = value; OnPropertyChanged("Description"); } } }
+        public string Description { get => _decription; set { if (_decription != value) { ThrowIfLocked(); _decription = value; OnPropertyChanged("Description"); } } }
 
-        public string Checksum { get => _checksum; set { if (_checksum != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _checksum = value; OnPropertyChanged("Checksum"); } } }
+        public string Checksum { get => _checksum; set { if (_checksum != value) { ThrowIfLocked(); _checksum = value; OnPropertyChanged("Checksum"); } } }
 
-        public string DisplayName { get => _displayName; set { if (_displayName != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _displayName = value; OnPropertyChanged("DisplayName"); } } }
+        public string DisplayName { get => _displayName; set { if (_displayName != value) { ThrowIfLocked(); _displayName = value; OnPropertyChanged("DisplayName"); } } }
 
         public bool IsLocked
         {
@@ -124,13 +124,13 @@ namespace GTransCLR
         /// <summary>
         /// Nullable Equals treats two nulls as equal and a null and a value as different.
         /// </summary>
-        public int? Epsg { get => _epsg; set { if (!_epsg.Equals(value)) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _epsg = value; OnPropertyChanged("Epsg"); } } }
+        public int? Epsg { get => _epsg; set { if (!_epsg.Equals(value)) { ThrowIfLocked(); _epsg = value; OnPropertyChanged("Epsg"); } } }
 
         /// <summary>
         /// Uuid is compared by reference, so a new instance with the same halves still counts as a
         /// change.
         /// </summary>
-        public Uuid UUID { get => _uuid; set { if (_uuid != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _uuid = value; OnPropertyChanged("UUID"); } } }
+        public Uuid UUID { get => _uuid; set { if (_uuid != value) { ThrowIfLocked(); _uuid = value; OnPropertyChanged("UUID"); } } }
 
         /// <summary>
         /// The clone is shallow. It shares the Uuid instance and the PropertyChanged subscribers
@@ -156,12 +156,23 @@ namespace GTransCLR
         /// </summary>
         public void OnPropertyChanged(string info)
         {
-            bool isLocked = _isLocked;
-            if (isLocked && info != "IsLocked")
+            if (info != "IsLocked")
+            {
+                ThrowIfLocked();
+            }
+            raise_PropertyChanged(this, new PropertyChangedEventArgs(info));
+        }
+
+        /// <summary>
+        /// Refuses a change while the object is locked. Setters call it before they assign, so a
+        /// locked object keeps its values.
+        /// </summary>
+        protected void ThrowIfLocked()
+        {
+            if (_isLocked)
             {
                 throw new Exception("Can not modify a locked object!");
             }
-            raise_PropertyChanged(this, new PropertyChangedEventArgs(info));
         }
     }
 
@@ -213,9 +224,9 @@ namespace GTransCLR
         /// A NaN is never equal to itself, so assigning NaN always raises a change and throws if
         /// the object is locked.
         /// </summary>
-        public double SemiMajorAxis { get => _a; set { if (_a != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _a = value; OnPropertyChanged("SemiMajorAxis"); } } }
+        public double SemiMajorAxis { get => _a; set { if (_a != value) { ThrowIfLocked(); _a = value; OnPropertyChanged("SemiMajorAxis"); } } }
 
-        public double FInverse { get => _fInverse; set { if (_fInverse != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _fInverse = value; OnPropertyChanged("FInverse"); } } }
+        public double FInverse { get => _fInverse; set { if (_fInverse != value) { ThrowIfLocked(); _fInverse = value; OnPropertyChanged("FInverse"); } } }
 
         /// <summary>
         /// The semi-major axis, the same value as SemiMajorAxis.
@@ -240,7 +251,7 @@ namespace GTransCLR
         /// This compares by reference, so an equal but different Ellipsoid instance counts as a
         /// change.
         /// </summary>
-        public Ellipsoid Ellipsoid { get => _ellipsoid; set { if (_ellipsoid != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _ellipsoid = value; OnPropertyChanged("Ellipsoid"); } } }
+        public Ellipsoid Ellipsoid { get => _ellipsoid; set { if (_ellipsoid != value) { ThrowIfLocked(); _ellipsoid = value; OnPropertyChanged("Ellipsoid"); } } }
 
         public bool StaticReferenceSystem
         {
@@ -248,9 +259,9 @@ namespace GTransCLR
             get => _staticReferenceSystem;
 
             [param: MarshalAs(UnmanagedType.U1)]
-            set { if (_staticReferenceSystem != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _staticReferenceSystem = value; OnPropertyChanged("StaticReferenceSystem"); } }
+            set { if (_staticReferenceSystem != value) { ThrowIfLocked(); _staticReferenceSystem = value; OnPropertyChanged("StaticReferenceSystem"); } }
         }
 
-        public double Epoch { get => _epoch; set { if (_epoch != value) { if (IsLocked) throw new Exception("Can not modify a locked object!"); _epoch = value; OnPropertyChanged("Epoch"); } } }
+        public double Epoch { get => _epoch; set { if (_epoch != value) { ThrowIfLocked(); _epoch = value; OnPropertyChanged("Epoch"); } } }
     }
 }

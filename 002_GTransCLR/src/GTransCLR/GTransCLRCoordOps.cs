@@ -52,7 +52,7 @@ namespace GTransCLR
                 // notifies, while assigning the same instance after editing it does not.
                 if (this._residualSurfaceHeightCoordinates != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._residualSurfaceHeightCoordinates = value;
                     this.OnPropertyChanged("ResidualSurfaceHeightCoordinates");
                 }
@@ -69,7 +69,7 @@ namespace GTransCLR
             {
                 if (this._residualSurfaceHeightTriangles != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._residualSurfaceHeightTriangles = value;
                     this.OnPropertyChanged("ResidualSurfaceHeightTriangles");
                 }
@@ -86,7 +86,7 @@ namespace GTransCLR
             {
                 if (this._residualSurfaceHeightHull != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._residualSurfaceHeightHull = value;
                     this.OnPropertyChanged("ResidualSurfaceHeightHull");
                 }
@@ -120,7 +120,7 @@ namespace GTransCLR
                 // depends on how Vector3 defines its operator.
                 if (this._normal != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._normal = value;
                     this.OnPropertyChanged("Normal");
                 }
@@ -139,7 +139,7 @@ namespace GTransCLR
                 // once. A plain != would notify every time.
                 if (!this._offset.Equals(value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._offset = value;
                     this.OnPropertyChanged("Offset");
                 }
@@ -160,7 +160,7 @@ namespace GTransCLR
             {
                 if (!this._inverseParam.Equals(value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._inverseParam = value;
                     this.OnPropertyChanged("InverseParam");
                 }
@@ -193,7 +193,7 @@ namespace GTransCLR
             {
                 if (this._translation != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._translation = value;
                     this.OnPropertyChanged("Translation");
                 }
@@ -212,7 +212,7 @@ namespace GTransCLR
                 // accepted here without any check.
                 if (!this._divisionConstant.Equals(value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._divisionConstant = value;
                     this.OnPropertyChanged("DivisionConstant");
                 }
@@ -229,7 +229,7 @@ namespace GTransCLR
             {
                 if (!this._degrees.Equals(value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._degrees = value;
                     this.OnPropertyChanged("Degrees");
                 }
@@ -248,7 +248,7 @@ namespace GTransCLR
                 // listeners.
                 if (this._coefficients != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._coefficients = value;
                     this.OnPropertyChanged("Coefficients");
                 }
@@ -285,7 +285,7 @@ namespace GTransCLR
                 // on the enum, but allocates.
                 if (!Enum.Equals(this._polynomType, value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._polynomType = value;
                     this.OnPropertyChanged("PolynomType");
                 }
@@ -302,7 +302,7 @@ namespace GTransCLR
             {
                 if (this._translation != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._translation = value;
                     this.OnPropertyChanged("Translation");
                 }
@@ -319,7 +319,7 @@ namespace GTransCLR
             {
                 if (!this._degrees.Equals(value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._degrees = value;
                     this.OnPropertyChanged("Degrees");
                 }
@@ -336,7 +336,7 @@ namespace GTransCLR
             {
                 if (!this._divisionConstant.Equals(value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._divisionConstant = value;
                     this.OnPropertyChanged("DivisionConstant");
                 }
@@ -354,7 +354,7 @@ namespace GTransCLR
                 // Nothing here ties the A and B array lengths to each other or to Degrees.
                 if (this._aCoefficients != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._aCoefficients = value;
                     this.OnPropertyChanged("ACoefficients");
                 }
@@ -371,7 +371,7 @@ namespace GTransCLR
             {
                 if (this._bCoefficients != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._bCoefficients = value;
                     this.OnPropertyChanged("BCoefficients");
                 }
@@ -413,7 +413,7 @@ namespace GTransCLR
             {
                 if (!Enum.Equals(this._sixParameterType, value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._sixParameterType = value;
                     this.OnPropertyChanged("SixParameterType");
                 }
@@ -430,7 +430,7 @@ namespace GTransCLR
             {
                 if (this._values != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._values = value;
                     this.OnPropertyChanged("Values");
                 }
@@ -449,7 +449,7 @@ namespace GTransCLR
             {
                 if (!this._inverseParam.Equals(value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._inverseParam = value;
                     this.OnPropertyChanged("InverseParam");
                 }
@@ -491,7 +491,7 @@ namespace GTransCLR
             {
                 if (this._localOrigo != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._localOrigo = value;
                     this.OnPropertyChanged("LocalOrigo");
                 }
@@ -508,7 +508,7 @@ namespace GTransCLR
             {
                 if (this._translation != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._translation = value;
                     this.OnPropertyChanged("Translation");
                 }
@@ -525,7 +525,7 @@ namespace GTransCLR
             {
                 if (this._rotation != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._rotation = value;
                     this.OnPropertyChanged("Rotation");
                 }
@@ -544,7 +544,7 @@ namespace GTransCLR
                 // notification.
                 if (!this._scale.Equals(value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._scale = value;
                     this.OnPropertyChanged("Scale");
                 }
@@ -563,7 +563,7 @@ namespace GTransCLR
             {
                 if (!this._inverseParam.Equals(value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._inverseParam = value;
                     this.OnPropertyChanged("InverseParam");
                 }
@@ -594,7 +594,7 @@ namespace GTransCLR
             {
                 if (!Enum.Equals(this._origo, value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._origo = value;
                     this.OnPropertyChanged("Origo");
                 }
@@ -612,7 +612,7 @@ namespace GTransCLR
                 // No range check: negative or very large precisions are stored as given.
                 if (!this._outputPrecision.Equals(value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._outputPrecision = value;
                     this.OnPropertyChanged("OutputPrecision");
                 }
@@ -648,7 +648,7 @@ namespace GTransCLR
             {
                 if (!Enum.Equals(this._origo, value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._origo = value;
                     this.OnPropertyChanged("Origo");
                 }
@@ -665,7 +665,7 @@ namespace GTransCLR
             {
                 if (!this._outputPrecision.Equals(value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._outputPrecision = value;
                     this.OnPropertyChanged("OutputPrecision");
                 }

@@ -29,7 +29,7 @@ namespace GTransCLR
                 // Changing between null and empty text does raise one.
                 if (this._luaCode != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._luaCode = value;
                     this.OnPropertyChanged("LuaCode");
                 }
@@ -73,7 +73,7 @@ namespace GTransCLR
                 // Going from null to 0.0 therefore notifies.
                 if (!this._forcedHeight.Equals(value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._forcedHeight = value;
                     this.OnPropertyChanged("ForcedHeight");
                 }
@@ -108,7 +108,7 @@ namespace GTransCLR
             {
                 if (this._projString != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._projString = value;
                     this.OnPropertyChanged("ProjString");
                 }
@@ -128,7 +128,7 @@ namespace GTransCLR
                 // Uses != where sibling classes use Equals. For bool the two give the same result.
                 if (this._inverseParam != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._inverseParam = value;
                     this.OnPropertyChanged("InverseParam");
                 }
@@ -147,7 +147,7 @@ namespace GTransCLR
             {
                 if (this._useFromEpoch != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._useFromEpoch = value;
                     this.OnPropertyChanged("UseFromEpoch");
                 }
@@ -166,7 +166,7 @@ namespace GTransCLR
             {
                 if (this._useToEpoch != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     this._useToEpoch = value;
                     this.OnPropertyChanged("UseToEpoch");
                 }

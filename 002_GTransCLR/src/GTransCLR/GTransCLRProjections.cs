@@ -1,5 +1,3 @@
-using System;
-
 namespace GTransCLR
 {
     /// <summary>
@@ -22,7 +20,7 @@ namespace GTransCLR
             {
                 if (_ellipsoid != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _ellipsoid = value;
                     OnPropertyChanged("Ellipsoid");
                 }
@@ -40,7 +38,7 @@ namespace GTransCLR
             {
                 if (_centralMeridian != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _centralMeridian = value;
                     OnPropertyChanged("CentralMeridian");
                 }
@@ -69,7 +67,7 @@ namespace GTransCLR
             {
                 if (_falseNorthing != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _falseNorthing = value;
                     OnPropertyChanged("FalseNorthing");
                 }
@@ -83,7 +81,7 @@ namespace GTransCLR
             {
                 if (_falseEasting != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _falseEasting = value;
                     OnPropertyChanged("FalseEasting");
                 }
@@ -100,7 +98,7 @@ namespace GTransCLR
             {
                 if (_scaleReductionFactor != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _scaleReductionFactor = value;
                     OnPropertyChanged("ScaleReductionFactor");
                 }
@@ -132,7 +130,7 @@ namespace GTransCLR
             {
                 if (_latitude != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _latitude = value;
                     OnPropertyChanged("Latitude");
                 }
@@ -149,7 +147,7 @@ namespace GTransCLR
             {
                 if (_standardParallel1 != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _standardParallel1 = value;
                     OnPropertyChanged("StandardParallel1");
                 }
@@ -166,7 +164,7 @@ namespace GTransCLR
             {
                 if (_standardParallel2 != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _standardParallel2 = value;
                     OnPropertyChanged("StandardParallel2");
                 }
@@ -197,7 +195,7 @@ namespace GTransCLR
             {
                 if (_standardParallel != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _standardParallel = value;
                     OnPropertyChanged("StandardParallel");
                 }
@@ -211,7 +209,7 @@ namespace GTransCLR
             {
                 if (!_scaleReductionFactor.Equals(value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _scaleReductionFactor = value;
                     OnPropertyChanged("ScaleReductionFactor");
                 }
@@ -253,7 +251,7 @@ namespace GTransCLR
             {
                 if (_projectionAspect != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _projectionAspect = value;
                     OnPropertyChanged("ProjectionAspect");
                 }
@@ -270,7 +268,7 @@ namespace GTransCLR
             {
                 if (_latitudeOfOrigin != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _latitudeOfOrigin = value;
                     OnPropertyChanged("LatitudeOfOrigin");
                 }
@@ -287,7 +285,7 @@ namespace GTransCLR
             {
                 if (_standardParallel != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _standardParallel = value;
                     OnPropertyChanged("StandardParallel");
                 }
@@ -301,7 +299,7 @@ namespace GTransCLR
             {
                 if (!_scaleReductionFactor.Equals(value))
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _scaleReductionFactor = value;
                     OnPropertyChanged("ScaleReductionFactor");
                 }
@@ -331,7 +329,7 @@ namespace GTransCLR
             {
                 if (_earthRadius != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _earthRadius = value;
                     OnPropertyChanged("EarthRadius");
                 }

@@ -1,5 +1,3 @@
-using System;
-
 namespace GTransCLR
 {
     /// <summary>
@@ -33,7 +31,7 @@ namespace GTransCLR
             {
                 if (_affineTransformation2D != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _affineTransformation2D = value;
                     OnPropertyChanged("AffineTransformation2D");
                 }
@@ -47,7 +45,7 @@ namespace GTransCLR
             {
                 if (_residualSurfacePlaneCoordinates != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _residualSurfacePlaneCoordinates = value;
                     OnPropertyChanged("ResidualSurfacePlaneCoordinates");
                 }
@@ -61,7 +59,7 @@ namespace GTransCLR
             {
                 if (_residualSurfacePlaneTriangles != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _residualSurfacePlaneTriangles = value;
                     OnPropertyChanged("ResidualSurfacePlaneTriangles");
                 }
@@ -78,7 +76,7 @@ namespace GTransCLR
             {
                 if (_residualSurfacePlaneHull != value)
                 {
-                    if (IsLocked) throw new Exception("Can not modify a locked object!");
+                    ThrowIfLocked();
                     _residualSurfacePlaneHull = value;
                     OnPropertyChanged("ResidualSurfacePlaneHull");
                 }
