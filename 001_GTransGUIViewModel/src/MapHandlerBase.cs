@@ -56,9 +56,6 @@ namespace GTransGUI.ViewModel
                     // the next line only because this assignment came first.
                     SelectedBackgroundMap = _backgroundMapsHandler.BackgroundMaps[0];
                     BackgroundMapLayer.Opacity = BackgroundMapTransparency;
-                    // This runs after the background map is chosen, since the conversion target is
-                    // the selected map's coordinate system.
-                    UpdateMapConversion();
                     IsBackgroundMapVisible = true;
                 }
             }

@@ -86,8 +86,7 @@ namespace GTransGUI.ViewModel.Utilities
                     var directory = System.IO.Path.GetDirectoryName(filenames[0]);
                     var ctDir = System.IO.Directory.GetCurrentDirectory();
                     // All selected files share one directory. The current directory is switched
-                    // there for the loaders and restored after each file.
-                    System.IO.Directory.SetCurrentDirectory(directory);
+                    // there for each file's loader and restored after it.
 
                     var list = new List<CoordinateContainer>();
                     var coordinateContainerNames = new List<string>();
