@@ -28,8 +28,6 @@ namespace GTransGUI.ViewModel
             _serviceProvider = serviceProvider;
             ControlPanel = new TransformToolDataGridControlPanelViewModel(serviceProvider, coordinateHandler, mapHandler);
             var conversion = coordinateHandler.CoordinateConversion;
-            // The systems are captured once at construction, so pasted rows use the conversion's
-            // from-system as it was then.
             _fromSystem = conversion.FromCoordinateSystem;
             _toSystem = conversion.ToCoordinateSystem;
             Setup();
@@ -53,7 +51,7 @@ namespace GTransGUI.ViewModel
         /// </summary>
         private CellData ParsePastedRow(string [] row)
         {
-            CoordinateViewModel newCoord = new CoordinateViewModel(_serviceProvider, _fromSystem);
+            CoordinateViewModel newCoord = new CoordinateViewModel(_serviceProvider, CoordinateHandler.CoordinateConversion.FromCoordinateSystem);
             var success = newCoord.SetFullCoordinate(row, _controlPanel.ShowIds, _controlPanel.ShowFlags, CoordinateHandler.FromSystemInfo);
             if (success)
             {

@@ -326,7 +326,7 @@ namespace GTransGUI.ViewModel.CoordinateConversionTransform
                 i++;
             }
 			_allMapCoordinateList.AddRange(newlyAddedCoordinates);
-            UpdateCoordinateLayer();
+            UpdateSelectedCoordinates();
         }
 
 		/// <summary>
@@ -345,6 +345,8 @@ namespace GTransGUI.ViewModel.CoordinateConversionTransform
 			}
 			else if (e.Action == NotifyCollectionChangedAction.Add && e.NewItems != null)
 			{
+                // The points are placed from the conversion's from-system as it is now.
+                FromSystem = _coordinateHandler.CoordinateConversion.FromCoordinateSystem;
                 // Only the first new item decides whether the batch is added; the items without a
                 // valid coordinate are left out of it.
                 if (FromCoordinatesToBackgroundMapConversion != null && e.NewItems.Count > 0 && ((CellData)e.NewItems[0]).FromCoordinate.IsValid)
