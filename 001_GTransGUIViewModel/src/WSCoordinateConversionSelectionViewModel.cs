@@ -323,9 +323,7 @@ namespace GTransGUI.ViewModel
         public bool CloseCoordinateConversion(CoordinateConversionViewModel viewModel)
         {
 
-            // Tabs are found by name, so two open tabs with the same name would resolve to the
-            // first.
-            var tool = GetCoordinateConversionDetailsTool(viewModel.Name);
+            var tool = Tools.FirstOrDefault(cs => cs.CoordinateConversionVM == viewModel);
             _coordinateConversionToolUsage.Remove(tool);
             var copy = _coordinateConversionToolUsage.ToList();
             var newTool = _coordinateConversionToolUsage.FirstOrDefault();
