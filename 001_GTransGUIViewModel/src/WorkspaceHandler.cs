@@ -262,7 +262,7 @@ namespace GTransGUI.ViewModel
                 {
                     // With AllButCurrent, the question is skipped when the current conversion is
                     // the only modified one.
-                    if (CurrentConversionModified && _modifiedConversions.Count == 1)
+                    if (CurrentConversionModified && _modifiedConversions.Count == 1 && _modifiedConversions.Contains(SelectedCoordinateConversionVM))
                         showQuestion = false;
                 }
                 if (showQuestion)
@@ -289,6 +289,9 @@ namespace GTransGUI.ViewModel
             // closing.
             if (selection == ConversionSelectionEnum.All)
             {
+                // The create workspace of the conversion being edited is taken before closing
+                // clears the selection.
+                var createWorkspaceVM = _createWSDictionary.FirstOrDefault(ws => ws.Key == SelectedCoordinateConversionVM).Value;
                 // Iterating a snapshot keeps closing from altering the sequence being enumerated.
                 foreach (CoordinateConversionViewModel coordinateConversionVM in openConversions.ToList())
                 {
@@ -297,7 +300,6 @@ namespace GTransGUI.ViewModel
                 }
 
                 //if we close all, we also reset the cwsc VM in the same way we do with the selection case
-                var createWorkspaceVM = WorkSpaces[(int)WorkspaceNames.CreateConversionWS] as WSCreateCoordinateConversionViewModel;
                 createWorkspaceVM?.DiscardConversion(false);
                 // The list is cleared whether or not each close succeeded.
                 _modifiedConversions.Clear();
