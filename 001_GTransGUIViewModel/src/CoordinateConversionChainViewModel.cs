@@ -40,9 +40,7 @@ namespace GTransGUI.ViewModel
     /// </summary>
     private GTransCLR.CoordinateConversionMetaData CreateMetaDataFromChain(GTransCLR.CoordinateConversionChain chain)
     {
-      // The name always comes from the field, not the parameter, so recursive calls for inserted
-      // height chains also carry the outer chain's name.
-      GTransCLR.CoordinateConversionMetaData metaData = new GTransCLR.CoordinateConversionMetaData(_chain.Name, "");
+      GTransCLR.CoordinateConversionMetaData metaData = new GTransCLR.CoordinateConversionMetaData(chain.Name, "");
       metaData.FromCoordinateSystem = chain.FromCoordinateSystem;
       metaData.ToCoordinateSystem = chain.ToCoordinateSystem;
 
@@ -50,8 +48,8 @@ namespace GTransGUI.ViewModel
       // chain's own conversion list is ignored entirely.
       if (chain.InsertedFrontHeightConversion != null  || chain.InsertedBackHeightConversion != null)
       {
-        int counter = 0;
-        foreach (var conversion in chain.OriginalConversion.CoordinateOperators)
+        var operators = chain.OriginalConversion.CoordinateOperators;
+        for (int counter = 0; counter <= operators.Count; counter++)
         {
           // A position is a zero-based index into the original operators, and the insert goes
           // before that operator. With positions 0 and 2 over operators A, B, C, the order is
@@ -61,16 +59,18 @@ namespace GTransGUI.ViewModel
             var conv = CreateMetaDataFromChain(chain.InsertedFrontHeightConversion);
             metaData.AddCoordinateOperator(conv);
           }
-          // If both positions are equal, the front insertion comes first. A position at or beyond
-          // the operator count never matches, so that height step is silently left out.
+          // If both positions are equal, the front insertion comes first. A position equal to the
+          // operator count matches in the last pass, after the last operator.
           if (chain.InsertedBackHeightConversion != null  && counter == chain.InsertedBackHeightConversionPosition)
           {
             var conv = CreateMetaDataFromChain(chain.InsertedBackHeightConversion);
             metaData.AddCoordinateOperator(conv);
           }
           // Each original operator is still added after any insert at its index.
-          metaData.AddCoordinateOperator(conversion);
-          counter++;
+          if (counter < operators.Count)
+          {
+            metaData.AddCoordinateOperator(operators[counter]);
+          }
         }
       }
       else if (chain.CoordinateConversions != null && chain.CoordinateConversions.Length > 0)

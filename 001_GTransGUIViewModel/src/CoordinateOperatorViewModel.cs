@@ -55,7 +55,7 @@ namespace GTransGUI.ViewModel
 
                _selectedOperator = value;
 
-               OnPropertyChanged("SelectedOperator");
+               OnPropertyChanged("SelectedOperator", false);
             }
          }
       }
@@ -112,7 +112,7 @@ namespace GTransGUI.ViewModel
             if (value != _isExpanded)
             {
                _isExpanded = value;
-               OnPropertyChanged("IsExpanded");
+               OnPropertyChanged("IsExpanded", false);
             }
 
             // Expand all the way up to the root.
@@ -131,7 +131,7 @@ namespace GTransGUI.ViewModel
             if (value != _isSelected)
             {
                _isSelected = value;
-               OnPropertyChanged("IsSelected");
+               OnPropertyChanged("IsSelected", false);
             }
          }
       }

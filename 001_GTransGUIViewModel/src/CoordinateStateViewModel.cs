@@ -155,6 +155,13 @@ namespace GTransGUI.ViewModel
                 if (CoordinateType != value)
                 {
                     CoordinateState.CoordinateType = (CoordinateState.CoordinateTypeEnum)value;
+                    // A unit of the old type that the new type's list lacks gives way to the new
+                    // type's default unit.
+                    UnitNameEnum[] units = value == CoordinateTypeEnum.LatitudeLongitudeCoordinate || value == CoordinateTypeEnum.PolarCoordinate ? _angles : _distances;
+                    if (HasCoordinateType && CoordinateState.CoordinateUnit != null && !units.Contains((UnitNameEnum)CoordinateState.CoordinateUnit.Name))
+                    {
+                        CoordinateState.CoordinateUnit = MakeDefaultUnit(CoordinateState.CoordinateType);
+                    }
                     SetCoordinateUnitList();
                 }
             }
@@ -172,8 +179,7 @@ namespace GTransGUI.ViewModel
             if (HasCoordinateType)
             {
                 // A unit is created only when missing. A unit kept from an earlier type is reused
-                // as is, so switching from plane to latitude/longitude can leave a Meter unit
-                // selected in the angle list.
+                // when the new type's list has it; the CoordinateType setter replaces it otherwise.
                 if (CoordinateState.CoordinateUnit == null)
                 {
                     CoordinateState.Unit unit = MakeDefaultUnit(CoordinateState.CoordinateType);

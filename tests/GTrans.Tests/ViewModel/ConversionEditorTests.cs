@@ -72,6 +72,23 @@ namespace GTrans.Tests.ViewModel
         }
 
         /// <summary>
+        /// The coordinate system editor: Latitude/Longitude chosen for a system in Meter gives it
+        /// an angle unit of the angle list.
+        /// </summary>
+        [Fact]
+        public void ACoordinateTypeChangeTakesAUnitOfTheNewType()
+        {
+            using var services = new TestServices();
+            CoordinateSystem system = NewSystem("new", Coordinate.PlaneCoordinate, Height.UndefinedHeight, UnitName.Meter);
+            var systemVM = new CoordinateSystemViewModel(services.ViewModelService(isReadOnly: false), system);
+
+            systemVM.CoordinateStateViewModel.CoordinateType = CoordinateStateViewModel.CoordinateTypeEnum.LatitudeLongitudeCoordinate;
+
+            Assert.Equal(CoordinateStateViewModel.UnitNameEnum.DecimalDegrees, systemVM.CoordinateStateViewModel.CoordinateUnitName);
+            Assert.Contains(systemVM.CoordinateStateViewModel.CoordinateUnitName, systemVM.CoordinateStateViewModel.CurrentCoordinateUnitList);
+        }
+
+        /// <summary>
         /// A new ellipsoid in the ellipsoid list's add dialog: each check gives its whole message.
         /// </summary>
         [Fact]

@@ -103,6 +103,10 @@ namespace GTrans.Tests.ViewModel
             {
                 var conversionVM = (CoordinateConversionViewModel)GenerateViewModels.Apply(conversion, viewModelService);
                 Assert.True(conversionVM.IsValid);
+                // A node selected in the tab's tree is view state, not an edit.
+                var status = conversionVM.CurrentStatus;
+                new GTransGUI.ViewModel.CommonControls.CoordinateConversionTreeViewVM(conversionVM, conversionVM).SelectedOperator = conversionVM.ChildOperators[0];
+                Assert.Equal(status, conversionVM.CurrentStatus);
             }
             CoordinateContainer container = new CoordinateContainer("test") { InCoordinateSystem = stored.FromCoordinateSystem };
             container.SetCoordinate(59.0, 15.0);
@@ -129,6 +133,10 @@ namespace GTrans.Tests.ViewModel
             CoordinateConversion projection = handler.GetCoordinateConversion(ConversionInformation.MakeConversionInformation(), "SWEREF 99 lat/long to SWEREF 99 TM");
             CoordinateConversionChain chain = handler.FindCompleteChain(projection, "RH 70", "RH 2000");
             Assert.Equal(1, chain.Weight);
+            // The chain tree shows the height step after the last operator, under its own name.
+            var chainVM = new CoordinateConversionChainViewModel(services.ViewModelService(), chain);
+            var steps = ((CoordinateConversionMetaData)chainVM.SelectedCoordinateConversionMetaDataViewModel.GTransObject).CoordinateOperators;
+            Assert.Equal(projection.CoordinateOperators.Select(step => step.Name).Concat(new[] { chain.InsertedBackHeightConversion.Name }), steps.Select(step => step.Name));
             CoordinateContainer result = ConvertedPoint(handler, chain, 59.0, 16.0);
             Assert.Equal(new[] { 6540481.778, 557450.941, 100.072 }, new[] { result.X[0], result.Y[0], result.Z[0] }.Select(value => System.Math.Round(value, 3)));
 
@@ -186,6 +194,8 @@ namespace GTrans.Tests.ViewModel
             var conversionVM = (CoordinateConversionViewModel)GenerateViewModels.Apply(copy, viewModelService);
 
             Assert.True(conversionVM.Save());
+            Assert.False(conversionVM.CanSave);
+            Assert.Equal(GTransObjectViewModel.ObjectStatus.Database, conversionVM.CurrentStatus);
             ((GaussProjection)copy.CoordinateOperators[0]).FalseNorthing = 100.0;
             Assert.True(conversionVM.Save());
 
