@@ -59,6 +59,7 @@ namespace GTransGUI.ViewModel
                 if (_coordinateConversionVM != value)
                 {
                     _coordinateConversionVM = value;
+                    _coordinateConversionVM.ConversionChangedEvent += ConversionChanged;
                     // Replacing the conversion view model rebuilds every dependent child view
                     // model and the display name.
                     InitNewConversion();
@@ -81,6 +82,18 @@ namespace GTransGUI.ViewModel
                     _isQuickTransformExpanded = value;
                     OnPropertyChanged(() => IsQuickTransformExpanded);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The view model may hold another conversion now (Cancel in the Create workspace
+        /// restores the stored one); the tab then follows it.
+        /// </summary>
+        private void ConversionChanged(object sender, System.EventArgs e)
+        {
+            if (CoordinateConversion != CoordinateConversionVM.CoordinateConversion)
+            {
+                InitNewConversion();
             }
         }
 

@@ -116,7 +116,7 @@ namespace GTransGUI.ViewModel
             if (_correctConversion != value)
             {
                _correctConversion = value;
-               OnPropertyChanged("CorrectConversion");
+               OnPropertyChanged("CorrectConversion", false);
             }
          }
       }
@@ -129,7 +129,7 @@ namespace GTransGUI.ViewModel
             if (_canSave != value)
             {
                _canSave = value;
-               OnPropertyChanged("CanSave");
+               OnPropertyChanged("CanSave", false);
             }
          }
       }
@@ -724,18 +724,50 @@ namespace GTransGUI.ViewModel
          get { return _coordinateConversion; }
          set
          {
-            // Only a new model instance rebuilds _childOperators. The CollectionChanged
-            // subscription is made only in the constructor.
+            // Only a new model instance rebuilds _childOperators. A model that replaces another
+            // one (Cancel in the Create workspace restores the stored conversion) takes over the
+            // subscriptions and the system, height and validator view models.
             if (!ReferenceEquals(_coordinateConversion, value))
             {
+               GTransCLR.CoordinateConversion replaced = _coordinateConversion;
                _coordinateConversion = value;
                if (_coordinateConversion != null)
                {
                   _childOperators = new ObservableCollection<CoordinateOperatorViewModel>(
                       _coordinateConversion.CoordinateOperators.Select(childOp => GenerateViewModels.Apply(childOp, ViewModelService, this)).ToList());
+                  if (replaced != null)
+                  {
+                     ReplaceConversion(replaced);
+                  }
                }
             }
          }
+      }
+
+      /// <summary>
+      /// Moves this view model from the replaced model to the current one, announces every
+      /// property and raises ConversionChangedEvent, so the tab and the transform follow.
+      /// </summary>
+      private void ReplaceConversion(GTransCLR.CoordinateConversion replaced)
+      {
+         replaced.PropertyChanged -= DomainModelPropertyChanged;
+         replaced.CoordinateOperators.CollectionChanged -= CoordinateOperatorsChanged;
+         GTransObject = _coordinateConversion;
+         _coordinateConversion.PropertyChanged += DomainModelPropertyChanged;
+         _coordinateConversion.CoordinateOperators.CollectionChanged += CoordinateOperatorsChanged;
+         _fromCoordinateSystemViewModel = FromCoordinateSystem == null ? null : GenerateViewModels.CreateCoordinateSystemViewModel(ViewModelService, FromCoordinateSystem);
+         _toCoordinateSystemViewModel = ToCoordinateSystem == null ? null : GenerateViewModels.CreateCoordinateSystemViewModel(ViewModelService, ToCoordinateSystem);
+         _heightConversionVM = null;
+         if (HeightConversion != null)
+         {
+            HeightConversionVM = GenerateViewModels.Apply(HeightConversion, ViewModelService, this) as CoordinateConversionViewModel;
+         }
+         GenerateValidatorViewModels();
+         InitializeStatus();
+         CheckCorrectConversion();
+         CanSave = false;
+         OnPropertyChanged(string.Empty, false);
+         ConversionChangedEvent?.Invoke(this, EventArgs.Empty);
       }
 
       /// <summary>
@@ -856,7 +888,7 @@ namespace GTransGUI.ViewModel
             if (_heightConversionExpanded != value)
             {
                _heightConversionExpanded = value;
-               OnPropertyChanged("HeightConversionExpanded");
+               OnPropertyChanged("HeightConversionExpanded", false);
             }
          }
       }

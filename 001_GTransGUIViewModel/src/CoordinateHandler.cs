@@ -220,6 +220,14 @@ namespace GTransGUI.ViewModel
 
     void ConversionChanged(object sender, EventArgs e)
     {
+      // A conversion that the view model has replaced (Cancel in the Create workspace) starts
+      // the workspace over on it.
+      if (CoordinateConversion != _coordinateConversionVM.CoordinateConversion)
+      {
+        ClearCoordinates();
+        CoordinateConversion = _coordinateConversionVM.CoordinateConversion;
+        OnPropertyChanged(string.Empty);
+      }
       PerformUpdate(sender as CoordinateConversionViewModel);
     }
 
