@@ -1235,13 +1235,13 @@ namespace GTransGUI.ViewModel
                     foreach (string fileName in fileNames)
                     {
                         FileInfo file = new(fileName);
-                        // Extensions are matched case-sensitively here, so ".LUA" or ".TF" files
-                        // are silently skipped; unknown extensions are ignored without a message.
-                        if ((file.Extension == ".tf") || (file.Extension == ".tfi"))
+                        string extension = file.Extension.ToLower();
+                        // Unknown extensions are ignored without a message.
+                        if ((extension == ".tf") || (extension == ".tfi"))
                         {
                             DomainModel.UIDataProvider.ImportOldTfFile(fileName, conversions);
                         }
-                        else if (file.Extension == ".lua")
+                        else if (extension == ".lua")
                         {
                             GTransHelperLuaCLR luaHelper = new (Settings.AppSettings.DataPath);
                             luaHelper.OpenExtendedLuaLibs();

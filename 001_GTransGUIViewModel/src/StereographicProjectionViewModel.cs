@@ -350,14 +350,13 @@ namespace GTransGUI.ViewModel
             // standard parallel.
             LatitudeOfOriginVM.AngleString = "0";
             ScaleReductionFactor = 1.0;
-            // This bypasses StandardParallelVM, so that editor keeps showing its previous text.
-            StandardParallel = null;
+            StandardParallelVM.AngleString = null;
           }
           else if (StereographicProjection.ProjectionAspect == StereographicProjection.ProjectionAspectEnum.Tilted)
           {
             LatitudeOfOriginVM.AngleString = "0";
             ScaleReductionFactor = 1.0;
-            StandardParallel = null;
+            StandardParallelVM.AngleString = null;
           }
 
           OnPropertyChanged(nameof(ProjectionAspectDisplay));

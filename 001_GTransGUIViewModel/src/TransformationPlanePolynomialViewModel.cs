@@ -299,11 +299,9 @@ namespace GTransGUI.ViewModel
 
                 if (string.IsNullOrEmpty(columnName) || columnName == "Degrees")
                 {
-                    // A negative degree reports the division constant message, not a message about
-                    // the degree.
                     if (this.Degrees < 0)
                     {
-                        messageBuilder.Append(Resource.CreateEnterDivisionConstantError + "\n");
+                        messageBuilder.Append(Resource.CreateEnterDegreesError + "\n");
                     }
                 }
 

@@ -48,8 +48,8 @@ namespace GTransCLR
                     return "";
                 }
                 empty = "";
-                // A null _coordinateName is not equal to "", so a null name adds a trailing space.
-                if (_coordinateName != empty)
+                // A null name counts as no name.
+                if ((_coordinateName ?? empty) != empty)
                 {
                     coordinateName = _coordinateName;
                     separator = " ";
@@ -73,7 +73,7 @@ namespace GTransCLR
                     string heightName;
                     string empty;
                     empty = "";
-                    if (_heightName != empty)
+                    if ((_heightName ?? empty) != empty)
                     {
                         heightName = _heightName;
                         separator = " ";
@@ -107,7 +107,7 @@ namespace GTransCLR
                     string empty;
                     string heightReferenceName;
                     empty = "";
-                    if (_heightName != empty)
+                    if ((_heightName ?? empty) != empty)
                     {
                         heightReferenceName = _heightReferenceSystem.Name;
                         // Reference systems are compared by Name, not by identity.
