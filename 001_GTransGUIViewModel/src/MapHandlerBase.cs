@@ -52,10 +52,9 @@ namespace GTransGUI.ViewModel
                 _backgroundMapsHandler = _serviceProvider.BackgroundMapsHandler;
                 if (_backgroundMapsHandler != null && _backgroundMapsHandler.BackgroundMaps.Count > 0)
                 {
-                    // The setter builds the background layer, so BackgroundMapLayer is non-null on
-                    // the next line only because this assignment came first.
+                    // The setter builds the background layer with the transparency set above; an
+                    // image map whose image is missing has none.
                     SelectedBackgroundMap = _backgroundMapsHandler.BackgroundMaps[0];
-                    BackgroundMapLayer.Opacity = BackgroundMapTransparency;
                     IsBackgroundMapVisible = true;
                 }
             }
@@ -275,11 +274,14 @@ namespace GTransGUI.ViewModel
                 {
                     _selectedBackgroundMap = value;
                     // This creates a new layer for the chosen map and applies the current
-                    // transparency before subclasses rebuild their layers. Assigning null here
-                    // throws.
+                    // transparency before subclasses rebuild their layers. An image map whose
+                    // image is missing gives no layer. Assigning null here throws.
                     _backgroundMapLayer = SelectedBackgroundMap.GetLayer(_serviceProvider);
-                    _backgroundMapLayer.Opacity = BackgroundMapTransparency;
-                    _backgroundMapLayer.DataHasChanged();
+                    if (_backgroundMapLayer != null)
+                    {
+                        _backgroundMapLayer.Opacity = BackgroundMapTransparency;
+                        _backgroundMapLayer.DataHasChanged();
+                    }
                     UpdateMapConversion();
                     RefreshMapLayers();
                     OnPropertyChanged(() => SelectedBackgroundMap);

@@ -71,7 +71,7 @@ namespace GTransGUI.WPF
 
             var hasMapService = _mapHandler.HasMapService;
 
-            // Handler subscription is only removed on unload when a map service exists.
+            // Unload removes this subscription again.
             _mapHandler.PropertyChanged += MapHandler_PropertyChanged;
 
             // Widgets are set before layers and the view is then moved to the handler's full
@@ -84,11 +84,7 @@ namespace GTransGUI.WPF
 
         private void EstimationMapView_Unloaded(object sender, RoutedEventArgs e)
         {
-            var hasMapService = _mapHandler.HasMapService;
-            if (hasMapService)
-            {
-                _mapHandler.PropertyChanged -= MapHandler_PropertyChanged;
-            }
+            _mapHandler.PropertyChanged -= MapHandler_PropertyChanged;
 
         }
         private void SetupWidgets()
@@ -111,7 +107,7 @@ namespace GTransGUI.WPF
             MyMapControl.Map.Layers.Clear();
 
             var hasMapService = _mapHandler.HasMapService;
-            if (hasMapService)
+            if (hasMapService && handler.BackgroundMapLayer != null)
             {
                 MyMapControl.Map.Layers.Add(handler.BackgroundMapLayer);
             }

@@ -72,15 +72,15 @@ namespace GTransGUI.WPF
         }
 
         /// <summary>
-        /// The handler is unsubscribed and the view extent saved only when a map service exists;
-        /// otherwise the subscription made on load stays in place.
+        /// The handler is unsubscribed, and the view extent is saved only when a map service
+        /// exists.
         /// </summary>
         private void TransformationMapView_Unloaded(object sender, RoutedEventArgs e)
         {
             var hasMapService = _mapHandler.HasMapService;
+            _mapHandler.PropertyChanged -= MapHandler_PropertyChanged;
             if (hasMapService)
             {
-                _mapHandler.PropertyChanged -= MapHandler_PropertyChanged;
                 _mapHandler.CurrentViewport = MyMapControl.Viewport.Extent;
             }
 
@@ -97,7 +97,7 @@ namespace GTransGUI.WPF
             MyMapControl.Map.Layers.Clear();
 
             var hasMapService = _mapHandler.HasMapService;
-            if (hasMapService)
+            if (hasMapService && _mapHandler.BackgroundMapLayer != null)
             {
                 MyMapControl.Map.Layers.Add(_mapHandler.BackgroundMapLayer);
             }
