@@ -72,6 +72,30 @@ namespace GTrans.Tests.ViewModel
         }
 
         /// <summary>
+        /// Cancel in the Create workspace puts back the copy it kept of the stored conversion: the
+        /// view model and its tab show that conversion again and follow its operators.
+        /// </summary>
+        [Fact]
+        public void ACancelledEditGivesTheTabTheStoredConversionBack()
+        {
+            using var services = new TestServices();
+            CoordinateSystem plane = NewSystem("plane", Coordinate.PlaneCoordinate, Height.UndefinedHeight, UnitName.Meter);
+            CoordinateConversion stored = Conversion(plane, plane, SixParameter(1, 0, 0, 1, 5, 0));
+            var conversionVM = (CoordinateConversionViewModel)GenerateViewModels.Apply(stored, services.ViewModelService(isReadOnly: false));
+            var tab = new CoordinateConversionToolViewModel(services, conversionVM);
+            CoordinateConversion kept = stored.DeepCopy(true);
+
+            conversionVM.Name = "edited";
+            conversionVM.CoordinateConversion = kept;
+
+            Assert.Equal("test", conversionVM.Name);
+            Assert.Same(kept, tab.CoordinateConversion);
+            Assert.False(conversionVM.CanSave);
+            kept.CoordinateOperators.RemoveAt(0);
+            Assert.Empty(conversionVM.ChildOperators);
+        }
+
+        /// <summary>
         /// The coordinate system editor: Latitude/Longitude chosen for a system in Meter gives it
         /// an angle unit of the angle list.
         /// </summary>
