@@ -259,8 +259,7 @@ namespace GTransGUI.ViewModel
                             et1 = EstimateParameters.EstimationType.Helmert;
                         else if (EstimationInfo.NrUsed >= 1)
                             et1 = EstimateParameters.EstimationType.Translation;
-                        else
-                            throw new Exception("Logcal error");
+                        // With no used point the type is kept: StartParallelEstimation has nothing to estimate.
                     }
 
                     if (et > et1)
