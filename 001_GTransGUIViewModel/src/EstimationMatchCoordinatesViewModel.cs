@@ -301,14 +301,9 @@ namespace GTransGUI.ViewModel
         {
             FromCoordinateSystem = fromSystem;
             ToCoordinateSystem = toSystem;
-            // The fields are assigned directly, so the setters do not run. Their rematching and
-            // unhooking are skipped, and the handlers are attached by hand below.
-            _fromCoordinates = fromCoords;
-            _toCoordinates = toCoords;
-            foreach (InputCoordinate ic in fromCoords)
-                ic.PropertyChanged += InputCoordinateChangedEvent;
-            foreach (InputCoordinate ic in toCoords)
-                ic.PropertyChanged += InputCoordinateChangedEvent;
+            // The setters unhook the earlier points, hook the loaded ones and refresh the grids.
+            FromCoordinates = fromCoords;
+            ToCoordinates = toCoords;
 
             MatchedCoordinate[] matchedCoordinates = null;
             if (indexMatching)
