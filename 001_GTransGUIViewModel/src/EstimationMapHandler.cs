@@ -65,7 +65,7 @@ namespace GTransGUI.ViewModel
 
         /// <summary>
         /// Layer toggles are set before any layer exists, so their setters only store the flags;
-        /// the layers built later have to pick the values up. The arrow widget and the vis tools
+        /// the layers built later take their Enabled from them. The arrow widget and the vis tools
         /// exist only when a map service is present.
         /// </summary>
         public EstimationMapHandler(IGTServiceProvider serviceProvider, ViewModelBase parent, CoordinateSystem fromSystem, EstimationInfo info, EstimationResultControlViewModel resultControl) : base(serviceProvider, fromSystem)
@@ -292,6 +292,7 @@ namespace GTransGUI.ViewModel
                     Name = "Names",
                     DataSource = memoryProvider2,
                     Style = null,
+                    Enabled = _showName,
                 };
             }
             else
@@ -503,6 +504,7 @@ namespace GTransGUI.ViewModel
                         Name = "Points with labels",
                         DataSource = memoryProvider,
                         Style = null,
+                        Enabled = _showTriangles,
                     };
                 }
                 else
