@@ -1364,8 +1364,8 @@ namespace GTransGUI.ViewModel.Report
 
         /// <summary>
         /// Writes the model formula for the estimation type. Unitary drops the scale m. Affine uses
-        /// mx and my with α + ß. Translation gives xt = xf + tx. None gives xt = xf. The info
-        /// parameter is not read.
+        /// mx with α for xf and my with α + ß for yf. Translation gives xt = xf + tx. None gives
+        /// xt = xf. The info parameter is not read.
         /// </summary>
         private static void WriteEstimatedParameterValues(
             EstimationSection eSection,
@@ -1390,14 +1390,7 @@ namespace GTransGUI.ViewModel.Report
                         pgCell.AddFormattedText("x").Subscript = true;
                     }
                 }
-                if (type == EstimateParameters.EstimationType.Affine)
-                {
-                    pgCell.AddText("cos(α + ß)");
-                }
-                else
-                {
-                    pgCell.AddText("cos(α)");
-                }
+                pgCell.AddText("cos(α)");
                 pgCell.AddText("x");
                 pgCell.AddFormattedText("f").Subscript = true;
                 pgCell.AddText(" - ");
@@ -1454,14 +1447,7 @@ namespace GTransGUI.ViewModel.Report
                         pgCell.AddFormattedText("x").Subscript = true;
                     }
                 }
-                if (type == EstimateParameters.EstimationType.Affine)
-                {
-                    pgCell.AddText("sin(α + ß)");
-                }
-                else
-                {
-                    pgCell.AddText("sin(α)");
-                }
+                pgCell.AddText("sin(α)");
                 pgCell.AddText("x");
                 pgCell.AddFormattedText("f").Subscript = true;
                 pgCell.AddText(" + ");
