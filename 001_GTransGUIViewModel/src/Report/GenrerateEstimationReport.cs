@@ -996,7 +996,7 @@ namespace GTransGUI.ViewModel.Report
             pgInfo.Format.SpaceAfter = "1cm";
             // With no estimation, only the NoEstimation text replaces the parameters. The residual
             // and count lines after this block are still written.
-            if (eSection.Results.EstimationType == EstimateParameters.EstimationType.None)
+            if (eSection.Results.EstimationType == EstimateParameters.EstimationType.Identity)
             {
                 pgInfo.AddText(Properties.ResourceKeys.NoEstimation);
             }
@@ -1364,8 +1364,8 @@ namespace GTransGUI.ViewModel.Report
 
         /// <summary>
         /// Writes the model formula for the estimation type. Unitary drops the scale m. Affine uses
-        /// mx with α for xf and my with α + ß for yf. Translation gives xt = xf + tx. None gives
-        /// xt = xf. The info parameter is not read.
+        /// mx with α for xf and my with α + ß for yf. Translation gives xt = xf + tx. Identity
+        /// gives xt = xf. The info parameter is not read.
         /// </summary>
         private static void WriteEstimatedParameterValues(
             EstimationSection eSection,
@@ -1377,9 +1377,9 @@ namespace GTransGUI.ViewModel.Report
             pgCell.AddText(" = ");
 
             var type = eSection.Results.EstimationType;
-            // Only the rotating types (every type except None and Translation) get the cos and sin
-            // terms. The sign pattern is "-" for xt and "+" for yt.
-            if (type != EstimateParameters.EstimationType.None &&
+            // Only the rotating types (every type except Identity and Translation) get the cos and
+            // sin terms. The sign pattern is "-" for xt and "+" for yt.
+            if (type != EstimateParameters.EstimationType.Identity &&
                 type != EstimateParameters.EstimationType.Translation)
             {
                 if (type != EstimateParameters.EstimationType.Unitary)
@@ -1418,7 +1418,7 @@ namespace GTransGUI.ViewModel.Report
                 pgCell.AddText("x");
                 pgCell.AddFormattedText("f").Subscript = true;
             }
-            if (type != EstimateParameters.EstimationType.None)
+            if (type != EstimateParameters.EstimationType.Identity)
             {
                 pgCell.AddText(" + ");
                 pgCell.AddText("t");
@@ -1436,7 +1436,7 @@ namespace GTransGUI.ViewModel.Report
             pgCell.AddFormattedText("t").Subscript = true;
             pgCell.AddText(" = ");
 
-            if (type != EstimateParameters.EstimationType.None &&
+            if (type != EstimateParameters.EstimationType.Identity &&
                 type != EstimateParameters.EstimationType.Translation)
             {
                 if (type != EstimateParameters.EstimationType.Unitary)
@@ -1475,7 +1475,7 @@ namespace GTransGUI.ViewModel.Report
                 pgCell.AddText("y");
                 pgCell.AddFormattedText("f").Subscript = true;
             }
-            if (type != EstimateParameters.EstimationType.None)
+            if (type != EstimateParameters.EstimationType.Identity)
             {
                 pgCell.AddText(" + ");
                 pgCell.AddText("t");
@@ -1538,7 +1538,7 @@ namespace GTransGUI.ViewModel.Report
                 var type = eSection.Results.EstimationType;
                 var info = eSection.Results.EstimationInfo;
 
-                if (type != EstimateParameters.EstimationType.None)
+                if (type != EstimateParameters.EstimationType.Identity)
                 {
                     var par = section.AddParagraph();
                     par.AddText("t");    
@@ -1598,10 +1598,10 @@ namespace GTransGUI.ViewModel.Report
             else
             {
                 var type = eSection.Results.EstimationType;
-                // When the type is not None, values must have at least six entries, because
+                // When the type is not Identity, values must have at least six entries, because
                 // indexes 0..5 are read below.
                 double[] values = eSection.Results.Transformation.Values;
-                if (type != EstimateParameters.EstimationType.None)
+                if (type != EstimateParameters.EstimationType.Identity)
                 {
                     // a1
                     // a2
