@@ -68,8 +68,8 @@ namespace GTransGUI.ViewModel.Utilities
         }
 
         /// <summary>
-        /// When name is free, returns the full path; otherwise it returns only a new file name
-        /// without the directory.
+        /// Returns the full path of name in path, or, when that file exists, of a free name with a
+        /// number added.
         /// </summary>
         public static string QueryOkWriteFileName(string path, string name)
         {
@@ -105,7 +105,7 @@ namespace GTransGUI.ViewModel.Utilities
 
                 maxNumber++;
 
-                return filenameRoot + "(" + maxNumber + ")" + outputFile.Extension;
+                return System.IO.Path.Combine(path, filenameRoot + "(" + maxNumber + ")" + outputFile.Extension);
             }
 
             return output;
