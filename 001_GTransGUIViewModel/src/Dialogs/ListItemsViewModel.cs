@@ -214,17 +214,16 @@ namespace GTransGUI.ViewModel.Dialogs
                 if (deleteResult.HasValue && deleteResult.Value)
                 {
                     // The removed item is taken out of the edited and added lists so each list
-                    // holds only pending changes. An item that was added and then deleted stays in
-                    // the removed list.
-                    RemovedItems.Add(SelectedItem);
+                    // holds only pending changes. An item that was only added is just dropped from
+                    // the added list, as nothing stored is there to remove.
+                    if (!AddedItems.Remove(SelectedItem))
+                    {
+                        RemovedItems.Add(SelectedItem);
+                    }
                     Items.Remove(SelectedItem);
                     if (EditedItems.Contains(SelectedItem))
                     {
                         EditedItems.Remove(SelectedItem);
-                    }
-                    if (AddedItems.Contains(SelectedItem))
-                    {
-                        AddedItems.Remove(SelectedItem);
                     }
                     SelectedItem = null;
                 }
