@@ -206,7 +206,7 @@ namespace GTransGUI.ViewModel.Dialogs
                 }
                 else
                 {
-                    Conversion.FromCoordinateSystem.SetHeightPart(_originalconversion.ToCoordinateSystem.DeepCopy(false));
+                    Conversion.FromCoordinateSystem.SetHeightPart(_originalconversion.FromCoordinateSystem.DeepCopy(false));
                 }
             }
             
@@ -582,9 +582,7 @@ namespace GTransGUI.ViewModel.Dialogs
                 {
                     if (SelectedFromHeight == Properties.ResourceKeys.CreateNew)
                     {
-                        // The new height's full name is checked against the plain Name of stored
-                        // height systems.
-                        if (_heightList.Any(n => n.Name == Conversion.FromCoordinateSystem.HeightFullName))
+                        if (_heightList.Any(n => n.HeightFullName == Conversion.FromCoordinateSystem.HeightFullName))
                         {
                             sb.Append(Properties.Resource.ErrorHeightSystemNameAlreadyExists + "\n");
                         }
@@ -594,7 +592,7 @@ namespace GTransGUI.ViewModel.Dialogs
                 {
                     if (SelectedToHeight == Properties.ResourceKeys.CreateNew)
                     {
-                        if (_heightList.Any(n => n.Name == Conversion.ToCoordinateSystem.HeightFullName))
+                        if (_heightList.Any(n => n.HeightFullName == Conversion.ToCoordinateSystem.HeightFullName))
                         {
                             sb.Append(Properties.Resource.ErrorHeightSystemNameAlreadyExists + "\n");
                         }

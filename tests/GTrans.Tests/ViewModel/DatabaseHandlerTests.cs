@@ -148,7 +148,8 @@ namespace GTrans.Tests.ViewModel
 
         /// <summary>
         /// The TF import: the file is read, its review dialog drops the heights the database lacks
-        /// and matches the to-system by name, and OK stores the conversion on the stored system.
+        /// and matches the to-system by name, and OK stores the conversion on the stored system. A
+        /// kept height whose name is stored is reported.
         /// </summary>
         [Fact]
         public void ATfFileIsReviewedAgainstTheStoredSystemsAndStored()
@@ -168,6 +169,13 @@ namespace GTrans.Tests.ViewModel
             CoordinateConversion stored = handler.GetCoordinateConversion(ConversionInformation.MakeConversionInformation(), "Town grid to SWEREF 99 TM");
             Assert.Equal("SWEREF 99 TM", stored.ToCoordinateSystem.Name);
             Assert.Contains("Town grid", handler.CoordinateSystems.Select(system => system.Name));
+
+            // heights.lua stored: with the file's heights kept, its RH 00 is a taken height name.
+            foreach (CoordinateConversion imported in new GTransHelperLuaCLR(services.DataPath).GetCoordinateConversionsFromLuaScript(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Data", "Lua", "heights.lua")))
+                Assert.True(handler.ChangeConversion(imported, ChangeObject.New));
+            review = new GTransGUI.ViewModel.Dialogs.ReviewTFImportedFileViewModel(services, conversions.Single()) { RemoveHeightIfPossible = false };
+            Assert.Equal(Properties.ResourceKeys.CreateNew, review.SelectedFromHeight);
+            Assert.Equal(Properties.Resource.ErrorHeightSystemNameAlreadyExists, review[nameof(review.SelectedFromHeight)]);
         }
 
 
