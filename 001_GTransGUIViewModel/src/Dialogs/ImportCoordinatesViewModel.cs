@@ -561,10 +561,6 @@ namespace GTransGUI.ViewModel.Dialogs
 
                 this.ReadFiles.Add(f);
             }
-            // The remembered filter follows the last file read, which overrides the "all" choice
-            // that AddFiles may have saved.
-            this._serviceProvider.Settings.UserSettings.LastUsedImportCoordinates = this.ReadFiles.Last().Extension.ToLower();
-            this._serviceProvider.Settings.Save();
 
             this.CheckReadFiles(filesSuccessfulRead);
 
