@@ -65,28 +65,9 @@ namespace GTransGUI.ViewModel
             _luaHelper.OpenExtendedLuaLibs();
          }
 
-         if (coordinateConversion.FromCoordinateSystem != null)
-         {
-            _fromCoordinateSystemViewModel = GenerateViewModels.CreateCoordinateSystemViewModel(viewModelService,
-                 coordinateConversion.FromCoordinateSystem);
-         }
-
-         if (coordinateConversion.ToCoordinateSystem != null)
-         {
-            _toCoordinateSystemViewModel = GenerateViewModels.CreateCoordinateSystemViewModel(viewModelService,
-                 coordinateConversion.ToCoordinateSystem);
-         }
-
-         // Must run before the height conversion and the operator subscription below, because this
-         // setter builds _childOperators and the following steps read CoordinateConversion.
+         // Must run before the operator subscription and the model's view models below, because
+         // this setter builds _childOperators and the following steps read CoordinateConversion.
          CoordinateConversion = coordinateConversion;
-
-         if (coordinateConversion.HeightConversion != null)
-         {
-            // Passing this as parent makes the height conversion a child, so it skips creating its
-            // own Lua helper.
-            HeightConversionVM = GenerateViewModels.Apply(coordinateConversion.HeightConversion, viewModelService, this) as CoordinateConversionViewModel;
-         }
 
          // The operator collection of the model is the source of truth. CoordinateOperatorsChanged
          // mirrors its adds and removes into _childOperators.
@@ -95,6 +76,25 @@ namespace GTransGUI.ViewModel
          // Setting false on a field that is already false raises nothing, so CanSave is not set
          // here.
          IsLockedChanged = false;
+         GenerateModelViewModels();
+      }
+
+      /// <summary>
+      /// Builds the view models of the model's systems, height conversion and validators, then
+      /// works out the status. The constructor and a replaced model both come here.
+      /// </summary>
+      private void GenerateModelViewModels()
+      {
+         _fromCoordinateSystemViewModel = FromCoordinateSystem == null ? null : GenerateViewModels.CreateCoordinateSystemViewModel(ViewModelService, FromCoordinateSystem);
+         _toCoordinateSystemViewModel = ToCoordinateSystem == null ? null : GenerateViewModels.CreateCoordinateSystemViewModel(ViewModelService, ToCoordinateSystem);
+
+         _heightConversionVM = null;
+         if (HeightConversion != null)
+         {
+            // Passing this as parent makes the height conversion a child, so it skips creating its
+            // own Lua helper.
+            HeightConversionVM = GenerateViewModels.Apply(HeightConversion, ViewModelService, this) as CoordinateConversionViewModel;
+         }
          GenerateValidatorViewModels();
 
          // Validity is checked last, once the systems, operators and validators all exist.
@@ -755,16 +755,7 @@ namespace GTransGUI.ViewModel
          GTransObject = _coordinateConversion;
          _coordinateConversion.PropertyChanged += DomainModelPropertyChanged;
          _coordinateConversion.CoordinateOperators.CollectionChanged += CoordinateOperatorsChanged;
-         _fromCoordinateSystemViewModel = FromCoordinateSystem == null ? null : GenerateViewModels.CreateCoordinateSystemViewModel(ViewModelService, FromCoordinateSystem);
-         _toCoordinateSystemViewModel = ToCoordinateSystem == null ? null : GenerateViewModels.CreateCoordinateSystemViewModel(ViewModelService, ToCoordinateSystem);
-         _heightConversionVM = null;
-         if (HeightConversion != null)
-         {
-            HeightConversionVM = GenerateViewModels.Apply(HeightConversion, ViewModelService, this) as CoordinateConversionViewModel;
-         }
-         GenerateValidatorViewModels();
-         InitializeStatus();
-         CheckCorrectConversion();
+         GenerateModelViewModels();
          CanSave = false;
          OnPropertyChanged(string.Empty, false);
          ConversionChangedEvent?.Invoke(this, EventArgs.Empty);
