@@ -136,10 +136,8 @@ namespace GTransGUI.ViewModel
             // String is listed as both an angle and a distance unit, so it stays selectable
             // whichever list is shown.
             _angles = new UnitNameEnum[] { UnitNameEnum.DecimalDegrees, UnitNameEnum.Radians, UnitNameEnum.Gon, UnitNameEnum.String };
-            // Feet is not offered here although UnitNameEnum defines it, so a stored Feet unit has
-            // no entry in the list.
             _distances = new UnitNameEnum[] { UnitNameEnum.Meter, UnitNameEnum.Decimeter, UnitNameEnum.Centimeter, UnitNameEnum.Millimeter,
-                UnitNameEnum.Micrometer, UnitNameEnum.Inches, UnitNameEnum.Yard, UnitNameEnum.Kilometer, UnitNameEnum.Miles, UnitNameEnum.String };
+                UnitNameEnum.Micrometer, UnitNameEnum.Inches, UnitNameEnum.Feet, UnitNameEnum.Yard, UnitNameEnum.Kilometer, UnitNameEnum.Miles, UnitNameEnum.String };
             SetCoordinateUnitList();
         }
         #endregion

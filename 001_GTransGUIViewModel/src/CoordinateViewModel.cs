@@ -171,8 +171,8 @@ namespace GTransGUI.ViewModel
             {
                valid &= Z.HasValue;
             }
-            // TIn and TOut are required only when a system info has been stored and shows those
-            // columns; while _systemInfo is null they are never demanded.
+            // TIn and TOut are required only when the system info of the last parsed row shows
+            // those columns; while no row has been parsed they are never demanded.
             if (_systemInfo != null && _systemInfo.ShowTInHeader)
             {
                valid &= TIn.HasValue;
@@ -710,6 +710,7 @@ namespace GTransGUI.ViewModel
          // that order.
          int extraParts = 0;
          int nrParts    = stopIndex - startIndex;
+         _systemInfo    = systemInfo;
          if (systemInfo.ShowZHeader)
          {
             extraParts ++;
@@ -747,9 +748,9 @@ namespace GTransGUI.ViewModel
                return false;
             }
          }
-         else if (_coordinateSystem.CoordinateState.CoordinateType == CoordinateState.CoordinateTypeEnum.LatitudeLongitudeCoordinate)
+         else if (_coordinateSystem.CoordinateState.CoordinateType == CoordinateState.CoordinateTypeEnum.LatitudeLongitudeCoordinate && _coordinateSystem.CoordinateState.CoordinateUnit.Name == CoordinateState.UnitNameEnum.DecimalDegrees)
          {
-            // A geodetic row may give each of latitude and longitude as 1, 2 or 3 tokens (degrees,
+            // A geodetic row in DD may give each of latitude and longitude as 1, 2 or 3 tokens (degrees,
             // minutes, seconds), so the horizontal part has 2, 4 or 6 tokens split evenly in half.
             if (size != 2 && size != 4 && size != 6)
             {

@@ -110,6 +110,11 @@ namespace GTrans.Tests.ViewModel
 
             Assert.Equal(CoordinateStateViewModel.UnitNameEnum.DecimalDegrees, systemVM.CoordinateStateViewModel.CoordinateUnitName);
             Assert.Contains(systemVM.CoordinateStateViewModel.CoordinateUnitName, systemVM.CoordinateStateViewModel.CurrentCoordinateUnitList);
+
+            // A stored Feet unit is offered, for the coordinate and the height.
+            var feetVM = new CoordinateSystemViewModel(services.ViewModelService(isReadOnly: false), NewSystem("feet", Coordinate.PlaneCoordinate, Height.OrthoHeight, UnitName.Feet, UnitName.Feet));
+            Assert.Contains(CoordinateStateViewModel.UnitNameEnum.Feet, feetVM.CoordinateStateViewModel.CurrentCoordinateUnitList);
+            Assert.Contains(CoordinateStateViewModel.UnitNameEnum.Feet, feetVM.CoordinateStateViewModel.CurrentHeightUnitList);
         }
 
         /// <summary>

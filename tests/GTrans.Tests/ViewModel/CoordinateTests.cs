@@ -1,6 +1,7 @@
 using System.Globalization;
 using GTransCLR;
 using GTransGUI.ViewModel;
+using GTransGUI.ViewModel.Utilities;
 using GTransSettings;
 using Xunit;
 using static GTrans.Tests.Engine.TestSystems;
@@ -55,6 +56,33 @@ namespace GTrans.Tests.ViewModel
 
             Assert.Equal(string.Empty, quickTransform.ResultText);
             Assert.Equal(Properties.ResourceKeys.CouldNotTransform, quickTransform.Message);
+        }
+
+        /// <summary>
+        /// A typed or pasted row is parsed and checked by the columns that its system shows.
+        /// </summary>
+        [Fact]
+        public void ARowIsParsedAndCheckedByTheColumnsOfItsSystem()
+        {
+            using var services = new TestServices();
+            // Degrees, minutes and seconds tokens are read only in DD.
+            CoordinateSystem gon = NewSystem("lat/long", Coordinate.LatitudeLongitudeCoordinate, Height.UndefinedHeight, UnitName.Gon);
+            Assert.False(new CoordinateViewModel(services, gon).SetCoordinate(new[] { "59", "30", "15", "00" }, new CoordinateSystemInfo(gon, services)));
+
+            // A shown TIn column is required after the row is parsed.
+            CoordinateSystem plane = NewSystem("plane", Coordinate.PlaneCoordinate, Height.UndefinedHeight, UnitName.Meter);
+            var row = new CoordinateViewModel(services, plane);
+            Assert.True(row.SetCoordinate(new[] { "1", "2", "2020.5" }, new CoordinateSystemInfo(plane, services) { ShowTInHeader = true }));
+            Assert.True(row.IsValid);
+            row.TIn = null;
+            Assert.False(row.IsValid);
+
+            // A cleared row keeps no coordinate string.
+            var stringRow = new CoordinateViewModel(services, plane);
+            Assert.True(stringRow.SetCoordinate(new[] { "33VUE" }, new CoordinateSystemInfo(plane, services) { ShowCoordStringHeader = true }));
+            Assert.True(stringRow.IsValid);
+            stringRow.Clear();
+            Assert.False(stringRow.IsValid);
         }
 
         private static string Local(string text)
